@@ -1,0 +1,4 @@
+using Microsoft.Web.WebView2.WinForms;using System.Text.Json;
+namespace BrowserPro.Core;
+public sealed class SeoComparePage{public string Url{get;set;}="";public string Title{get;set;}="";public string Description{get;set;}="";public string H1{get;set;}="";public string Canonical{get;set;}="";public int Status{get;set;}public int H2Count{get;set;}public int Words{get;set;}public int Images{get;set;}public int MissingAlt{get;set;}public int JsonLd{get;set;}public int InternalLinks{get;set;}public int KeywordCount{get;set;}public double Density{get;set;}public string Error{get;set;}="";public Dictionary<string,int> Terms{get;set;}=new(StringComparer.OrdinalIgnoreCase);}
+public sealed class SeoCompareResult{public string Keyword{get;set;}="";public List<SeoComparePage> Pages{get;set;}=new();public List<KeyValuePair<string,int>> SharedTerms{get;set;}=new();public List<KeyValuePair<string,int>> GapTerms{get;set;}=new();}

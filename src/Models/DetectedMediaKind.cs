@@ -1,0 +1,13 @@
+namespace BrowserPro.Models;
+
+/// <summary>
+/// Stream types are kept apart from plain files.
+/// </summary>
+public enum DetectedMediaKind
+{
+    Video,
+    Audio,
+    Hls,
+    Dash,
+    Unknown
+}
