@@ -14,5 +14,7 @@ public enum DebugEventKind
     Security,
     Media,
     Shield,
-    Info
+    Info,
+    Error,
+    Custom
 }

@@ -7,6 +7,8 @@ public enum DetectedMediaKind
 {
     Video,
     Audio,
+    VideoFile,
+    AudioFile,
     Hls,
     Dash,
     Unknown

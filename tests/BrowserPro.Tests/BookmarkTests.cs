@@ -1,0 +1,22 @@
+using BrowserPro.Core;
+
+namespace BrowserPro.Tests;
+
+public class BookmarkTests
+{
+    [Fact]
+    public void ExportedBookmarksImportBackWithEscapedTitles()
+    {
+        Assert.StartsWith(TestEnvironment.Root, AppPaths.RootFolder);
+        BookmarkManager.Add("https://example.com/a?x=1&y=2", "A \"quoted\" & title");
+        string file = Path.Combine(TestEnvironment.Root, "bookmarks.html");
+        BookmarkImportExport.ExportToFile(file);
+
+        BookmarkManager.Remove("https://example.com/a?x=1&y=2");
+        Assert.False(BookmarkManager.IsBookmarked("https://example.com/a?x=1&y=2"));
+
+        Assert.Equal(1, BookmarkImportExport.ImportFromFile(file));
+        var entry = Assert.Single(BookmarkManager.Entries, e => e.Url == "https://example.com/a?x=1&y=2");
+        Assert.Equal("A \"quoted\" & title", entry.Title);
+    }
+}
