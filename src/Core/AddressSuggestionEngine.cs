@@ -166,7 +166,7 @@ public static class AddressSuggestionEngine
 
         if (s.AddressTokenMatch && q.Contains(' '))
         {
-            var tokens = q.Split(' ', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+            var tokens = q.Split((char[]?)null, StringSplitOptions.RemoveEmptyEntries);
             // Every token must be found somewhere, and at least two tokens are required. For
             // example, three tokens give 420 + 3*35 = 525.
             int matched = tokens.Count(token => token.Length > 0 && (d.Contains(token) || t.Contains(token) || u.Contains(token)));

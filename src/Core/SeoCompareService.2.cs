@@ -78,7 +78,7 @@ public static class SeoCompareService
  static string D(string s)=>System.Net.WebUtility.HtmlDecode(Regex.Replace(s??"",@"\s+"," ").Trim());
  static HttpClient Create()
  {
-  var c=new HttpClient(new HttpClientHandler{AllowAutoRedirect=true,AutomaticDecompression=System.Net.DecompressionMethods.All});
+  var c=new HttpClient(new HttpClientHandler{AllowAutoRedirect=true,AutomaticDecompression=System.Net.DecompressionMethods.GZip|System.Net.DecompressionMethods.Deflate});
   // One shared client serves every fetch, and each request is limited to 12 seconds.
   c.Timeout=TimeSpan.FromSeconds(12); c.DefaultRequestHeaders.UserAgent.ParseAdd("MTBrowser-SEO-Compare/1.0");
   return c;

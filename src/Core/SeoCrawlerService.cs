@@ -5,7 +5,7 @@ public static class SeoCrawlerService {
     /// Redirects are not followed, so a 3xx is recorded as its own status and its target is never
     /// crawled; FinalUrl therefore always equals the requested URL.
     /// </summary>
-    static HttpClient CreateHttp() { var h=new HttpClient(new HttpClientHandler{ AllowAutoRedirect=false, AutomaticDecompression=System.Net.DecompressionMethods.All}); h.Timeout=TimeSpan.FromSeconds(10); h.DefaultRequestHeaders.UserAgent.ParseAdd("TelteZo-SEO-Crawler/1.0"); return h; }
+    static HttpClient CreateHttp() { var h=new HttpClient(new HttpClientHandler{ AllowAutoRedirect=false, AutomaticDecompression=System.Net.DecompressionMethods.GZip|System.Net.DecompressionMethods.Deflate}); h.Timeout=TimeSpan.FromSeconds(10); h.DefaultRequestHeaders.UserAgent.ParseAdd("TelteZo-SEO-Crawler/1.0"); return h; }
     public static async Task<SeoCrawlSummary> CrawlAsync(string startUrl, int maxPages, int maxDepth, IProgress<string>? progress, CancellationToken ct) {
         if(!Uri.TryCreate(startUrl,UriKind.Absolute,out var start) || start.Scheme is not "http" and not "https") throw new ArgumentException("URL crawl không hợp lệ.");
         // Limits are clamped rather than rejected: a maxPages of 0 crawls 1 page, and a maxDepth

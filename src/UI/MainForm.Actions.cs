@@ -128,7 +128,7 @@ public partial class MainForm
         menu.Items.Add(toolsMenu);
         menu.Items.Add(Localization.L("menu.zoomIn") + "\tCtrl++", null, (s, e) => ChangeZoom(0.1));
         menu.Items.Add(Localization.L("menu.zoomOut") + "\tCtrl+-", null, (s, e) => ChangeZoom(-0.1));
-        menu.Items.Add(Localization.L("") + "\tF11", null, (s, e) => ToggleFullScreen());
+        menu.Items.Add(Localization.L("menu.fullScreen") + "\tF11", null, (s, e) => ToggleFullScreen());
         menu.Items.Add(new ToolStripSeparator());
         if (!_isIncognitoWindow) menu.Items.Add(Localization.L("menu.settings"), null, (s, e) => OpenSettings());
         menu.Items.Add(Localization.L("menu.shortcuts") + "\tCtrl+/", null, (s, e) => new ShortcutsCheatSheetForm().Show());
