@@ -77,7 +77,7 @@ namespace BrowserPro.Core
                 foreach (var p in CommonPatterns) if (lower.Contains(p, StringComparison.OrdinalIgnoreCase)) return true;
             }
             // Heuristic applies only to third-party requests and requires a page URL.
-            if (SettingsManager.Current.BlockThirdPartyTrackers && !string.IsNullOrWhiteSpace(pageUrl) && Uri.TryCreate(pageUrl, UriKind.Absolute, out var pageUri2) && !SameRegistrableHost(pageUri2.Host, host) && LooksLikeTracker(url)) return true;
+            if (SettingsManager.Current.BlockKnownTrackers && !string.IsNullOrWhiteSpace(pageUrl) && Uri.TryCreate(pageUrl, UriKind.Absolute, out var pageUri2) && !SameRegistrableHost(pageUri2.Host, host) && LooksLikeTracker(url)) return true;
             return false;
         }
 

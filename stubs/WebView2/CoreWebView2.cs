@@ -108,7 +108,25 @@ return ks.reduce((p,k)=>p.then(()=>ask(k).then(s=>{if(s==='deny')throw new DOMEx
     public event EventHandler<CoreWebView2ContextMenuRequestedEventArgs>? ContextMenuRequested;
     public event EventHandler<object>? IsDocumentPlayingAudioChanged;
 
-    public void Navigate(string uri) => _ = SendAsync("Page.navigate", new { url = uri });
+    public void Navigate(string uri)
+    {
+        if (!IsFetched(uri) && RaiseStartingCancelled(uri)) return;
+        _ = SendAsync("Page.navigate", new { url = uri });
+    }
+
+    /// <summary>
+    /// Only http(s) documents pass through Fetch; for other schemes NavigationStarting is raised
+    /// here, before chromium is asked.
+    /// </summary>
+    private static bool IsFetched(string uri) => uri.StartsWith("http:", StringComparison.OrdinalIgnoreCase) || uri.StartsWith("https:", StringComparison.OrdinalIgnoreCase);
+
+    private bool RaiseStartingCancelled(string uri)
+    {
+        var nav = new CoreWebView2NavigationStartingEventArgs(uri, false, false, new CoreWebView2HttpHeaders());
+        NavigationStarting?.Invoke(this, nav);
+        if (nav.Cancel) NavigationCompleted?.Invoke(this, new CoreWebView2NavigationCompletedEventArgs(false, CoreWebView2WebErrorStatus.OperationCanceled, 0));
+        return nav.Cancel;
+    }
 
     public void NavigateToString(string htmlContent)
         => Navigate("data:text/html;charset=utf-8;base64," + Convert.ToBase64String(Encoding.UTF8.GetBytes(htmlContent)));
@@ -310,6 +328,11 @@ return ks.reduce((p,k)=>p.then(()=>ask(k).then(s=>{if(s==='deny')throw new DOMEx
             case "Page.windowOpen":
                 var nw = new CoreWebView2NewWindowRequestedEventArgs(p.GetProperty("url").GetString() ?? "", p.TryGetProperty("userGesture", out var ug) && ug.GetBoolean());
                 Post(() => { NewWindowRequested?.Invoke(this, nw); if (!nw.Handled) Navigate(nw.Uri); });
+                break;
+            case "Page.frameRequestedNavigation":
+                string requested = p.GetProperty("url").GetString() ?? "";
+                if (p.GetProperty("frameId").GetString() == TargetId && !IsFetched(requested) && !requested.StartsWith("javascript:", StringComparison.OrdinalIgnoreCase))
+                    Post(() => RaiseStartingCancelled(requested));
                 break;
             case "Page.javascriptDialogOpening":
                 _ = SendAsync("Page.handleJavaScriptDialog", new { accept = true });
