@@ -75,21 +75,33 @@ public sealed class QuickLaunchAutoLearner : IDisposable
     }
 
     /// <summary>
-    /// Walks the parent chain in /proc (where there is one) up to this program's process.
+    /// A process of this program's own process group (helpers that chromium starts, even those
+    /// that leave the parent chain) or below it in the parent chain, read from /proc where there
+    /// is one.
     /// </summary>
     private static bool IsOwnDescendant(int pid)
     {
         int self = Process.GetCurrentProcess().Id;
+        int? ownGroup = Stat(self)?.Group;
         for (int depth = 0; depth < 32 && pid > 1; depth++)
         {
             if (pid == self) return true;
-            try
-            {
-                string stat = File.ReadAllText($"/proc/{pid}/stat");
-                pid = int.Parse(stat.Substring(stat.LastIndexOf(')') + 2).Split(' ')[1]);
-            }
-            catch { return false; }
+            var stat = Stat(pid);
+            if (stat == null) return false;
+            if (stat.Value.Group == ownGroup) return true;
+            pid = stat.Value.Parent;
         }
         return false;
+    }
+
+    private static (int Parent, int Group)? Stat(int pid)
+    {
+        try
+        {
+            string stat = File.ReadAllText($"/proc/{pid}/stat");
+            var fields = stat.Substring(stat.LastIndexOf(')') + 2).Split(' ');
+            return (int.Parse(fields[1]), int.Parse(fields[2]));
+        }
+        catch { return null; }
     }
 }

@@ -183,6 +183,23 @@ public class BrowserTabControl : TabControl
         RefreshTabMetrics();
     }
 
+    /// <summary>
+    /// Mono keeps showing the page that used to sit at the selected index when a page is inserted
+    /// there, so once the insert is done only the selected page is left visible.
+    /// </summary>
+    protected override void OnControlAdded(ControlEventArgs e)
+    {
+        base.OnControlAdded(e);
+        if (Type.GetType("Mono.Runtime") == null || !IsHandleCreated) return;
+        BeginInvoke(new Action(() =>
+        {
+            int selected = SelectedIndex;
+            if (selected < 0 || TabPages[selected].Visible) return;
+            SelectedIndex = -1;
+            SelectedIndex = selected;
+        }));
+    }
+
     public bool IsAddTab(int index)
     {
         return index >= 0 && index < TabPages.Count && TabPages[index].Name == AddTabKey;

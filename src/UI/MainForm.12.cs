@@ -206,7 +206,7 @@ namespace BrowserPro.UI
         private void AboutItem_Click(object? sender, EventArgs e) => new AboutForm().Show(this);
         private void ExitItem_Click(object? sender, EventArgs e) => Close();
 
-        private async void EnterReaderHtmlAsync()
+        private async void OpenReaderMode()
         {
             // Nothing happens when there is no current tab or its WebView2 core is not ready yet.
             var core = CurrentTab?.WebView.CoreWebView2;

@@ -24,10 +24,10 @@ public partial class MainForm : Form
                 _ = CreateTabAsync(normalizedUrl, _isIncognitoWindow, true);
                 break;
             case Models.WebsiteOpenMode.NewBrowserWindow:
-                new MainForm(normalizedUrl, false).Show();
+                new MainForm(new List<string> { normalizedUrl }, false).Show();
                 break;
             case Models.WebsiteOpenMode.PrivacyWindow:
-                new MainForm(normalizedUrl, true).Show();
+                new MainForm(new List<string> { normalizedUrl }, true).Show();
                 break;
             case Models.WebsiteOpenMode.ExternalBrowser:
                 // A missing or blank browser path throws to the caller instead of returning

@@ -270,7 +270,7 @@ public partial class MainForm : Form
                 statusLabel.Text = "Đã chặn 1 cửa sổ bật lên";
                 return;
             }
-            CreateTabAsync(e.Uri, tab.IsIncognito, selectNew: true);
+            CreateTabAsync(e.Uri, tab.IsIncognito, selectTab: true);
         };
 
         // V2.0.0460: Audio indicator — repaint the tab the moment audio starts/stops.
@@ -563,7 +563,7 @@ public partial class MainForm : Form
                 SiteSettingsManager.GetOrDefault(u.Host).AlwaysIncognito)
             {
                 e.Cancel = true;
-                CreateTabAsync(uri0, forceIncognito: true, selectNew: true);
+                CreateTabAsync(uri0, incognito: true, selectTab: true);
                 return;
             }
         }

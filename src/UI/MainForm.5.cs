@@ -18,7 +18,7 @@ public partial class MainForm
         var url = tab.IsDiscarded ? tab.DiscardedUrl : tab.WebView.Source?.ToString();
         if (string.IsNullOrEmpty(url)) return;
         // The setting asks for the foreground, so its negation is passed as background.
-        var newTab = await CreateTabAsync(url, tab.IsIncognito, background: !SettingsManager.Current.DuplicateTabInBackground);
+        var newTab = await CreateTabAsync(url, tab.IsIncognito, selectTab: !SettingsManager.Current.DuplicateTabInBackground);
         if (SettingsManager.Current.DuplicateTabInheritGroup) newTab.GroupId = tab.GroupId;
         if (SettingsManager.Current.DuplicateTabInheritMute)
         {
@@ -152,7 +152,7 @@ public partial class MainForm
 
         // A count of 1 or less means only the "+" page, or nothing, is left.
         if (tabControl.TabPages.Count <= 1 && SettingsManager.Current.OpenBlankTabAfterClosingLastTab)
-            _ = CreateTabAsync(background: true, incognito: _isIncognitoWindow);
+            _ = CreateTabAsync(null, selectTab: true, incognito: _isIncognitoWindow);
     }
 
     private void CloseTabByPage(TabPage page)
@@ -236,7 +236,7 @@ public partial class MainForm
 
     private async Task ReopenClosedTabEntryAsync(ClosedTabEntry entry)
     {
-        var tab = await CreateTabAsync(entry.Url, incognito: _isIncognitoWindow, background: !SettingsManager.Current.ReopenClosedTabInBackground);
+        var tab = await CreateTabAsync(entry.Url, incognito: _isIncognitoWindow, selectTab: !SettingsManager.Current.ReopenClosedTabInBackground);
         if (SettingsManager.Current.ReopenTabInheritGroup) tab.GroupId = entry.GroupId;
         if (SettingsManager.Current.ReopenTabInheritMute)
         {
@@ -319,7 +319,7 @@ public partial class MainForm
     private void OpenAllHomePages()
     {
         foreach (var home in SettingsManager.Current.AllHomePages().ToList())
-            _ = CreateTabAsync(home, incognito: _isIncognitoWindow, background: true);
+            _ = CreateTabAsync(home, incognito: _isIncognitoWindow, selectTab: true);
     }
 
     private void MuteAllTabs(bool mute)
@@ -485,7 +485,7 @@ public partial class MainForm
         foreach (var st in dlg.SelectedSession.Tabs)
         {
             // Each tab is awaited in turn so the tabs open in the session's saved order.
-            var tab = await CreateTabAsync(st.Url, incognito: false, background: true);
+            var tab = await CreateTabAsync(st.Url, incognito: false, selectTab: true);
             tab.IsPinned = st.IsPinned; tab.IsMuted = st.IsMuted;
             if (st.IsMuted) { try { if (tab.WebView.CoreWebView2 is not null) tab.WebView.CoreWebView2.IsMuted = true; } catch { } }
         }

@@ -25,7 +25,7 @@ public partial class MainForm : Form
         {
             // Only the first restored tab may take focus, and only for a foreground restore. Later
             // tabs are created unselected, so selection does not hop through every restored tab.
-            var tab = await CreateTabAsync(state.Url, incognito: false, select: !background && firstNew is null);
+            var tab = await CreateTabAsync(state.Url, incognito: false, selectTab: !background && firstNew is null);
             firstNew ??= tab;
             tab.IsPinned = state.IsPinned;
             tab.IsMuted = state.IsMuted;
@@ -55,7 +55,7 @@ public partial class MainForm : Form
             foreach (var oldPage in oldPages)
             {
                 var index = tabControl.TabPages.IndexOf(oldPage);
-                if (index >= 0) CloseTab(index, force: true);
+                if (index >= 0) CloseTab(index, forcePinned: true);
             }
         }
 
@@ -122,9 +122,9 @@ public partial class MainForm : Form
         // Ctrl+Shift+Enter takes priority over Alt+Enter. When both are held, the tab opens in the
         // background.
         if (forceBackground)
-            CreateTabAsync(ResolveAddressBarInput(input), incognito: _isIncognitoWindow, select: false);
+            CreateTabAsync(ResolveAddressBarInput(input), incognito: _isIncognitoWindow, selectTab: false);
         else if (altOpensNewTab)
-            CreateTabAsync(ResolveAddressBarInput(input), incognito: _isIncognitoWindow, select: true);
+            CreateTabAsync(ResolveAddressBarInput(input), incognito: _isIncognitoWindow, selectTab: true);
         else
             NavigateCurrentTab(input);
 
@@ -259,7 +259,7 @@ public partial class MainForm : Form
         }
 
         if (openInNewTab)
-            CreateTabAsync(item.Url, incognito: _isIncognitoWindow, select: !background);
+            CreateTabAsync(item.Url, incognito: _isIncognitoWindow, selectTab: !background);
         else
             NavigateCurrentTab(item.Url);
 
@@ -342,8 +342,8 @@ public partial class MainForm : Form
     }
 
     public void NavigateCurrentTabTo(string url) => NavigateCurrentTab(url);
-    public void OpenInNewTab(string url) => CreateTabAsync(url, incognito: _isIncognitoWindow, select: true);
-    public void OpenUrlInNewTab(string url, bool background) => CreateTabAsync(url, incognito: _isIncognitoWindow, select: !background);
+    public void OpenInNewTab(string url) => CreateTabAsync(url, incognito: _isIncognitoWindow, selectTab: true);
+    public void OpenUrlInNewTab(string url, bool background) => CreateTabAsync(url, incognito: _isIncognitoWindow, selectTab: !background);
 
     private void UpdateMediaButtonState()
     {

@@ -98,9 +98,9 @@ public partial class MainForm : Form
     public MainForm() : this(null, false) { }
 
     public MainForm(
-        List<string>? startupUrls,
-        bool startIncognito,
-        string? profileName = null,
+        List<string>? startupUrls = null,
+        bool isIncognitoWindow = false,
+        string? dataProfileName = null,
         bool skipSessionRestore = false,
         bool useFreshRecoveryProfile = false,
         bool forceBlankStartup = false,
@@ -109,10 +109,10 @@ public partial class MainForm : Form
         // The null-forgiving operator only silences the compiler. The parameterless constructor
         // passes null, so this list can still be null at runtime.
         _pendingStartupUrls = startupUrls!;
-        _isIncognitoWindow = startIncognito;
+        _isIncognitoWindow = isIncognitoWindow;
         // A blank or whitespace-only profile name is stored as null, and any other name is
         // trimmed.
-        _profileName = string.IsNullOrWhiteSpace(profileName) ? null : profileName.Trim();
+        _profileName = string.IsNullOrWhiteSpace(dataProfileName) ? null : dataProfileName.Trim();
         _skipSessionRestore = skipSessionRestore;
         _useFreshRecoveryProfile = useFreshRecoveryProfile;
         _forceBlankStartup = forceBlankStartup;

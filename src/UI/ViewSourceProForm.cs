@@ -135,7 +135,7 @@ public partial class ViewSourceProForm : Form
             {
                 // Only absolute URIs are passed on, so relative or partial link text in a viewer
                 // is ignored.
-                if (Uri.TryCreate(e.LinkText, UriKind.Absolute, out _))
+                if (Uri.TryCreate(e.LinkText, UriKind.Absolute, out Uri? _))
                     _openUrl?.Invoke(e.LinkText);
             };
         // The refresh must finish before the auto-snapshot, otherwise the baseline would be the

@@ -32,10 +32,10 @@ public class WebsiteItemEditForm : Form
         (WebsiteOpenMode.ExternalBrowser, "Trình duyệt ngoài"),
     };
 
-    public WebsiteItemEditForm(WebsiteDirectoryItem item, long subGroupId)
+    public WebsiteItemEditForm(WebsiteDirectoryItem item, long? subGroupId)
     {
         _item = item;
-        _subGroupId = subGroupId;
+        _subGroupId = subGroupId ?? item.SubGroupId;
         Text = item.Id == 0 ? "Thêm website" : "Sửa website";
         FormBorderStyle = FormBorderStyle.FixedDialog;
         StartPosition = FormStartPosition.CenterParent;

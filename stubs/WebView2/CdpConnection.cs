@@ -34,7 +34,7 @@ internal sealed class CdpConnection
     public static CdpConnection Start(string executable, string userDataFolder, string? extraArguments)
     {
         var args = new StringBuilder("exec ").Append(Quote(executable))
-            .Append(" --headless --no-sandbox --disable-gpu --no-first-run --disable-background-networking --disable-component-update")
+            .Append(" --headless --no-sandbox --disable-gpu --no-first-run --disable-background-networking --disable-component-update --disable-breakpad --disable-crash-reporter")
             .Append(" --user-data-dir=").Append(Quote(userDataFolder))
             .Append(" --remote-debugging-pipe");
         if (!string.IsNullOrWhiteSpace(extraArguments)) args.Append(' ').Append(extraArguments);

@@ -317,13 +317,10 @@ return ks.reduce((p,k)=>p.then(()=>ask(k).then(s=>{if(s==='deny')throw new DOMEx
                 break;
             case "Page.loadEventFired":
                 if (_skipNextLoad) { _skipNextLoad = false; break; }
-                int code = _documentStatus;
-                if (_muted) IsMuted = true;
-                Post(() => NavigationCompleted?.Invoke(this, new CoreWebView2NavigationCompletedEventArgs(true, CoreWebView2WebErrorStatus.Unknown, code)));
-                Post(() => ContentChanged?.Invoke());
+                _ = OnLoadedAsync(_documentStatus);
                 break;
             case "Page.domContentEventFired":
-                Post(() => ContentChanged?.Invoke());
+                _ = RefreshTitleAsync();
                 break;
             case "Page.windowOpen":
                 var nw = new CoreWebView2NewWindowRequestedEventArgs(p.GetProperty("url").GetString() ?? "", p.TryGetProperty("userGesture", out var ug) && ug.GetBoolean());
@@ -344,6 +341,28 @@ return ks.reduce((p,k)=>p.then(()=>ask(k).then(s=>{if(s==='deny')throw new DOMEx
                 if (p.GetProperty("name").GetString() == Binding) OnBinding(p.GetProperty("payload").GetString() ?? "");
                 break;
         }
+    }
+
+    private async Task OnLoadedAsync(int status)
+    {
+        if (_muted) IsMuted = true;
+        await RefreshTitleAsync().ConfigureAwait(false);
+        Post(() => NavigationCompleted?.Invoke(this, new CoreWebView2NavigationCompletedEventArgs(true, CoreWebView2WebErrorStatus.Unknown, status)));
+    }
+
+    /// <summary>
+    /// Reads document.title (the address when the page has none) and raises DocumentTitleChanged
+    /// when it differs; the control repaints.
+    /// </summary>
+    private async Task RefreshTitleAsync()
+    {
+        using var doc = JsonDocument.Parse(await EvaluateAsync("document.title||location.href").ConfigureAwait(false));
+        string title = doc.RootElement.ValueKind == JsonValueKind.String ? doc.RootElement.GetString()! : DocumentTitle;
+        Post(() =>
+        {
+            if (title != DocumentTitle) { DocumentTitle = title; DocumentTitleChanged?.Invoke(this, this); }
+            ContentChanged?.Invoke();
+        });
     }
 
     private bool IsMainDocument(JsonElement p)

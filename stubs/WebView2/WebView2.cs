@@ -122,10 +122,10 @@ public class WebView2 : Control, ISupportInitialize
             do
             {
                 _captureAgain = false;
-                var bytes = await CoreWebView2.CaptureAsync();
+                var bytes = await CoreWebView2.CaptureAsync("jpeg");
                 if (IsDisposed) return;
                 var old = _frame;
-                _frame = Image.FromStream(new MemoryStream(bytes));
+                using (var decoded = Image.FromStream(new MemoryStream(bytes))) _frame = new Bitmap(decoded);
                 old?.Dispose();
                 Invalidate();
             } while (_captureAgain);

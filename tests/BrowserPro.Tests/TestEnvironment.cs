@@ -1,19 +1,18 @@
-using System.Runtime.CompilerServices;
-
 namespace BrowserPro.Tests;
 
 /// <summary>
-/// Points the program's application-data folder at a fresh temporary folder before any test
-/// touches AppPaths, so that no test reads or writes the user's own data.
+/// The program keeps its data under XDG_CONFIG_HOME (Mono's application-data folder); the test
+/// run must point it at a temporary folder (see the README), never at the user's own.
 /// </summary>
 internal static class TestEnvironment
 {
-    public static readonly string Root = Path.Combine(Path.GetTempPath(), "BrowserProTests-" + Guid.NewGuid().ToString("N"));
+    public static readonly string Root = Check(Environment.GetEnvironmentVariable("XDG_CONFIG_HOME"));
 
-    [ModuleInitializer]
-    internal static void Initialize()
+    private static string Check(string? folder)
     {
-        Directory.CreateDirectory(Root);
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Root);
+        if (string.IsNullOrEmpty(folder) || !Path.GetFullPath(folder).StartsWith(Path.GetFullPath(Path.GetTempPath())))
+            throw new InvalidOperationException("Chạy test với XDG_CONFIG_HOME trỏ tới một thư mục tạm, ví dụ XDG_CONFIG_HOME=$(mktemp -d).");
+        Directory.CreateDirectory(folder);
+        return folder;
     }
 }
