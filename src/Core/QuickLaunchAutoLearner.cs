@@ -5,7 +5,8 @@ namespace BrowserPro.Core;
 
 /// <summary>
 /// While "AutoLearnApplications" is on, looks every few seconds for applications started since the
-/// last look (running processes with an executable path, outside this program's own process tree)
+/// last look (running processes with an executable path, outside this program's own process tree
+/// and the folders of the programs it runs)
 /// and saves each once as an auto-learned Application command named after its file.
 /// </summary>
 public sealed class QuickLaunchAutoLearner : IDisposable
@@ -51,10 +52,12 @@ public sealed class QuickLaunchAutoLearner : IDisposable
             bool baseline = _seen == null;
             var fresh = baseline ? new List<Process>() : processes.Where(p => !_seen!.Contains(p.Id)).ToList();
             _seen = current;
+            if (fresh.Count == 0) return;
+            var ownFolders = new HashSet<string>(processes.Where(p => IsOwnDescendant(p.Id)).Select(ExecutablePath).OfType<string>().Select(Path.GetDirectoryName).OfType<string>());
             foreach (var process in fresh)
             {
                 string? path = ExecutablePath(process);
-                if (path == null || IsOwnDescendant(process.Id)) continue;
+                if (path == null || IsOwnDescendant(process.Id) || ownFolders.Contains(Path.GetDirectoryName(path) ?? "")) continue;
                 string alias = Path.GetFileNameWithoutExtension(path).ToLowerInvariant();
                 if (alias.Length == 0 || QuickLaunchRepository.Find(alias) != null) continue;
                 if (QuickLaunchRepository.GetAll(path).Any(c => string.Equals(c.Target, path, StringComparison.OrdinalIgnoreCase))) continue;
@@ -75,33 +78,21 @@ public sealed class QuickLaunchAutoLearner : IDisposable
     }
 
     /// <summary>
-    /// A process of this program's own process group (helpers that chromium starts, even those
-    /// that leave the parent chain) or below it in the parent chain, read from /proc where there
-    /// is one.
+    /// Walks the parent chain in /proc (where there is one) up to this program's process.
     /// </summary>
     private static bool IsOwnDescendant(int pid)
     {
         int self = Process.GetCurrentProcess().Id;
-        int? ownGroup = Stat(self)?.Group;
         for (int depth = 0; depth < 32 && pid > 1; depth++)
         {
             if (pid == self) return true;
-            var stat = Stat(pid);
-            if (stat == null) return false;
-            if (stat.Value.Group == ownGroup) return true;
-            pid = stat.Value.Parent;
+            try
+            {
+                string stat = File.ReadAllText($"/proc/{pid}/stat");
+                pid = int.Parse(stat.Substring(stat.LastIndexOf(')') + 2).Split(' ')[1]);
+            }
+            catch { return false; }
         }
         return false;
-    }
-
-    private static (int Parent, int Group)? Stat(int pid)
-    {
-        try
-        {
-            string stat = File.ReadAllText($"/proc/{pid}/stat");
-            var fields = stat.Substring(stat.LastIndexOf(')') + 2).Split(' ');
-            return (int.Parse(fields[1]), int.Parse(fields[2]));
-        }
-        catch { return null; }
     }
 }

@@ -194,9 +194,12 @@ public class BrowserTabControl : TabControl
         BeginInvoke(new Action(() =>
         {
             int selected = SelectedIndex;
-            if (selected < 0 || TabPages[selected].Visible) return;
-            SelectedIndex = -1;
-            SelectedIndex = selected;
+            if (selected < 0) return;
+            // Selecting a page shows it and hides the page selected before, so each page left
+            // showing is selected once and then the right one again.
+            for (int i = 0; i < TabPages.Count; i++)
+                if (i != selected && TabPages[i].Visible) { SelectedIndex = i; SelectedIndex = selected; }
+            if (!TabPages[selected].Visible) { SelectedIndex = -1; SelectedIndex = selected; }
         }));
     }
 

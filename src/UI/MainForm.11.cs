@@ -411,6 +411,7 @@ public partial class MainForm : Form
         Controls.Add(leftShortUrlBar);
         leftShortUrlBar.BringToFront();
         proSidebar.BringToFront();
+        tabControl.BringToFront();
         addressSuggestions.BringToFront();
 
         Text = "TelteZo";

@@ -385,13 +385,13 @@ public partial class MainForm : Form
                                 // link values are taken from the moment the menu opened.
                                 core.PostWebMessageAsJson(JsonSerializer.Serialize(new
                                 {
-                                    __browserpro = true,
-                                    from = entry.ExtensionId,
-                                    menuId = entry.Id,
-                                    url = core.Source,
-                                    selection = e.ContextMenuTarget.SelectionText,
-                                    link = e.ContextMenuTarget.LinkUri,
-                                    pageUrl = e.ContextMenuTarget.SourceUri
+                                    browserProExtensionContextMenu = true,
+                                    extensionId = entry.ExtensionId,
+                                    menuItemId = entry.Id,
+                                    pageUrl = core.Source,
+                                    selectionText = e.ContextMenuTarget.SelectionText,
+                                    linkUrl = e.ContextMenuTarget.LinkUri,
+                                    sourceUrl = e.ContextMenuTarget.SourceUri
                                 }));
                             }
                             catch { }

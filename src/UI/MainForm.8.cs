@@ -12,7 +12,7 @@ namespace BrowserPro.UI;
 
 public partial class MainForm : Form
 {
-    private async void OpenClearBrowsingData()
+    internal async void OpenClearBrowsingData()
     {
         using var dlg = new ClearBrowsingDataForm();
         if (dlg.ShowDialog(this) != DialogResult.OK || dlg.Result is null) return;

@@ -484,7 +484,7 @@ public class SettingsForm : Form
         page.Controls.Add(importSettingsButton);
 
         var clearDataButton = new Button { Text = "Xóa dữ liệu duyệt web...", Left = 16, Top = 136, Width = 260 };
-        clearDataButton.Click += (_, _) => { using var form = new ClearBrowsingDataForm(); form.ShowDialog(this); };
+        clearDataButton.Click += (_, _) => (Owner as MainForm)?.OpenClearBrowsingData();
         page.Controls.Add(clearDataButton);
 
         var errorLogButton = new Button { Text = "Xem nhật ký lỗi...", Left = 288, Top = 136, Width = 260 };

@@ -120,9 +120,12 @@ return ks.reduce((p,k)=>p.then(()=>ask(k).then(s=>{if(s==='deny')throw new DOMEx
     /// </summary>
     private static bool IsFetched(string uri) => uri.StartsWith("http:", StringComparison.OrdinalIgnoreCase) || uri.StartsWith("https:", StringComparison.OrdinalIgnoreCase);
 
+    /// <summary>
+    /// A document given as a string (a data: address) is reported as about:blank, as Source is.
+    /// </summary>
     private bool RaiseStartingCancelled(string uri)
     {
-        var nav = new CoreWebView2NavigationStartingEventArgs(uri, false, false, new CoreWebView2HttpHeaders());
+        var nav = new CoreWebView2NavigationStartingEventArgs(uri.StartsWith("data:", StringComparison.OrdinalIgnoreCase) ? "about:blank" : uri, false, false, new CoreWebView2HttpHeaders());
         NavigationStarting?.Invoke(this, nav);
         if (nav.Cancel) NavigationCompleted?.Invoke(this, new CoreWebView2NavigationCompletedEventArgs(false, CoreWebView2WebErrorStatus.OperationCanceled, 0));
         return nav.Cancel;
@@ -195,8 +198,12 @@ return ks.reduce((p,k)=>p.then(()=>ask(k).then(s=>{if(s==='deny')throw new DOMEx
         await imageStream.WriteAsync(bytes, 0, bytes.Length).ConfigureAwait(false);
     }
 
+    /// <summary>
+    /// Headless chromium paints only the page in front, so the page is brought there first.
+    /// </summary>
     internal async Task<byte[]> CaptureAsync(string format = "png")
     {
+        await SendAsync("Page.bringToFront").ConfigureAwait(false);
         var r = await SendAsync("Page.captureScreenshot", new { format }).ConfigureAwait(false);
         return Convert.FromBase64String(r.GetProperty("data").GetString()!);
     }

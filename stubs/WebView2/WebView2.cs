@@ -122,7 +122,9 @@ public class WebView2 : Control, ISupportInitialize
             do
             {
                 _captureAgain = false;
-                var bytes = await CoreWebView2.CaptureAsync("jpeg");
+                var capture = CoreWebView2.CaptureAsync("jpeg");
+                if (await Task.WhenAny(capture, Task.Delay(3000)) != capture) break;
+                var bytes = await capture;
                 if (IsDisposed) return;
                 var old = _frame;
                 using (var decoded = Image.FromStream(new MemoryStream(bytes))) _frame = new Bitmap(decoded);
