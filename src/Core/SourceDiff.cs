@@ -36,8 +36,8 @@ public static class SourceDiff
             while (x < n || y < m)
             {
                 if (x < n && y < m && a[start + x] == b[start + y]) { result.Add((' ', a[start + x])); x++; y++; }
-                else if (y < m && (x == n || lcs[x, y + 1] >= lcs[x + 1, y])) { result.Add(('+', b[start + y])); y++; }
-                else { result.Add(('-', a[start + x])); x++; }
+                else if (x < n && (y == m || lcs[x + 1, y] >= lcs[x, y + 1])) { result.Add(('-', a[start + x])); x++; }
+                else { result.Add(('+', b[start + y])); y++; }
             }
         }
         for (int i = endA; i < a.Length; i++) result.Add((' ', a[i]));
