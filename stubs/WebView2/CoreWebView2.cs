@@ -27,6 +27,7 @@ const md=navigator.mediaDevices;if(md&&md.getUserMedia){const gum=md.getUserMedi
 return ks.reduce((p,k)=>p.then(()=>ask(k).then(s=>{if(s==='deny')throw new DOMException('Permission denied','NotAllowedError')})),Promise.resolve()).then(()=>gum(c))}}
 })();";
 
+    private static readonly JsonSerializerOptions ScriptResultJson = new() { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
     private readonly SynchronizationContext? _ui;
     private readonly List<(string pattern, CoreWebView2WebResourceContext context)> _filters = new();
     private readonly Dictionary<string, CoreWebView2DevToolsProtocolEventReceiver> _receivers = new();
@@ -147,7 +148,7 @@ return ks.reduce((p,k)=>p.then(()=>ask(k).then(s=>{if(s==='deny')throw new DOMEx
             var r = await SendAsync("Runtime.evaluate", new { expression = javaScript, returnByValue = true, awaitPromise = true }).ConfigureAwait(false);
             if (r.TryGetProperty("exceptionDetails", out _)) return "null";
             var result = r.GetProperty("result");
-            return result.TryGetProperty("value", out var value) ? value.GetRawText() : "null";
+            return result.TryGetProperty("value", out var value) ? JsonSerializer.Serialize(value, ScriptResultJson) : "null";
         }
         catch { return "null"; }
     }
