@@ -24,13 +24,30 @@ public class CoreWebView2Environment
         DownloadFolder = Path.Combine(userDataFolder, "PendingDownloads");
         Directory.CreateDirectory(DownloadFolder);
         connection.EventReceived += OnEvent;
-        connection.Exited += () => { foreach (var v in ViewsSnapshot()) v.OnProcessExited(); };
+        connection.Exited += () => { _exited = true; foreach (var v in ViewsSnapshot()) v.OnProcessExited(); };
     }
 
-    public static async Task<CoreWebView2Environment> CreateAsync(string? browserExecutableFolder = null, string? userDataFolder = null, CoreWebView2EnvironmentOptions? options = null)
+    private static readonly Dictionary<string, Task<CoreWebView2Environment>> Running = new();
+    private bool _exited;
+
+    /// <summary>
+    /// One chromium serves one user-data folder (it refuses a second on the same folder), so a
+    /// folder already in use gets the environment that runs it.
+    /// </summary>
+    public static Task<CoreWebView2Environment> CreateAsync(string? browserExecutableFolder = null, string? userDataFolder = null, CoreWebView2EnvironmentOptions? options = null)
+    {
+        userDataFolder = Path.GetFullPath(userDataFolder ?? Path.Combine(Path.GetTempPath(), "WebView2Data"));
+        lock (Running)
+        {
+            if (Running.TryGetValue(userDataFolder, out var existing) && !(existing.IsFaulted || existing.IsCanceled || existing.IsCompleted && existing.Result._exited))
+                return existing;
+            return Running[userDataFolder] = StartAsync(browserExecutableFolder, userDataFolder, options);
+        }
+    }
+
+    private static async Task<CoreWebView2Environment> StartAsync(string? browserExecutableFolder, string userDataFolder, CoreWebView2EnvironmentOptions? options)
     {
         string exe = string.IsNullOrEmpty(browserExecutableFolder) ? "chromium" : Path.Combine(browserExecutableFolder, "chromium");
-        userDataFolder ??= Path.Combine(Path.GetTempPath(), "WebView2Data");
         Directory.CreateDirectory(userDataFolder);
         var env = new CoreWebView2Environment(CdpConnection.Start(exe, userDataFolder, options?.AdditionalBrowserArguments), userDataFolder);
         var version = await env.Connection.SendAsync("Browser.getVersion").ConfigureAwait(false);

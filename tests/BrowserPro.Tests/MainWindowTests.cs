@@ -1,0 +1,47 @@
+using BrowserPro.Core;
+using BrowserPro.UI;
+
+namespace BrowserPro.Tests;
+
+public class MainWindowTests
+{
+    private static string Title(MainForm window) => window.GetProductivityPageInfo().Title;
+
+    [Fact]
+    public void WindowOpensCommandLineAddressesAndNewTabs()
+    {
+        using var server = new PageServer()
+            .Add("/", "<!doctype html><title>Trang đầu</title><article><p>Đoạn một của bài.</p><p>Đoạn hai.</p></article>")
+            .Add("/b", "<!doctype html><title>Trang sau</title><p>b</p>");
+        SettingsManager.Current.RestoreSessionOnStartup = false;
+        using var window = new MainForm(new List<string> { server.Root }, false);
+        window.Show();
+        Ui.PumpUntil(() => Title(window) == "Trang đầu", 60);
+        Assert.Equal(server.Root, window.GetProductivityPageInfo().Url);
+
+        window.OpenInNewTab(server.Root + "b");
+        Ui.PumpUntil(() => window.GetOpenTabInfos().Any(t => t.Title == "Trang sau"), 60);
+        Assert.Equal(2, window.GetOpenTabInfos().Count);
+        Assert.Equal("Trang sau", Title(window));
+        Assert.Contains(HistoryManager.Entries, e => e.Url == server.Root + "b" && e.Title == "Trang sau");
+
+        window.CloseTabFromManager(window.GetOpenTabInfos().Single(t => t.Title == "Trang sau").Index);
+        Ui.PumpUntil(() => window.GetOpenTabInfos().Count == 1);
+        window.Close();
+    }
+
+    [Fact]
+    public void ReaderModeOpensTheArticleTextInANewTab()
+    {
+        using var server = new PageServer().Add("/", "<!doctype html><title>Bài báo</title><nav>menu</nav><article><p>Câu chuyện chính.</p></article>");
+        SettingsManager.Current.RestoreSessionOnStartup = false;
+        using var window = new MainForm(new List<string> { server.Root }, false);
+        window.Show();
+        Ui.PumpUntil(() => Title(window) == "Bài báo", 60);
+
+        window.ProductivityReader();
+        Ui.PumpUntil(() => window.GetOpenTabInfos().Count == 2 && Title(window).Contains("Bài báo"), 60);
+        Assert.Equal("about:blank", window.GetProductivityPageInfo().Url);
+        window.Close();
+    }
+}
