@@ -36,8 +36,12 @@ public class CodeViewerControl : UserControl
     public int LineCount => _code.Length == 0 ? 0 : _code.Count(c => c == '\n') + 1;
     public int SelectionLength => _text.SelectionLength;
 
+    /// <summary>
+    /// Fills its parent unless told otherwise, as a code view of a whole tab does.
+    /// </summary>
     public CodeViewerControl()
     {
+        Dock = DockStyle.Fill;
         Controls.Add(_text);
         Controls.Add(_gutter);
         _gutter.Paint += PaintGutter;
