@@ -205,7 +205,7 @@ public partial class MainForm : Form
         try
         {
             shortUrlItemsPanel.SuspendLayout();
-            shortUrlItemsPanel.Controls.Clear();
+            foreach (var old in shortUrlItemsPanel.Controls.Cast<Control>().ToList()) old.Dispose();
             // Button images are disposed only after Controls.Clear removes the buttons that
             // display them, so no live control paints a disposed bitmap.
             foreach (var image in _shortUrlImages)
