@@ -314,7 +314,8 @@ return ks.reduce((p,k)=>p.then(()=>ask(k).then(s=>{if(s==='deny')throw new DOMEx
             case "Page.frameNavigated":
                 var frame = p.GetProperty("frame");
                 if (frame.TryGetProperty("parentId", out _)) break;
-                string url = frame.GetProperty("url").GetString() + (frame.TryGetProperty("urlFragment", out var frag) ? frag.GetString() : "");
+                string url = frame.TryGetProperty("unreachableUrl", out var unreachable) ? unreachable.GetString()!
+                    : frame.GetProperty("url").GetString() + (frame.TryGetProperty("urlFragment", out var frag) ? frag.GetString() : "");
                 Post(() => { Source = url.StartsWith("data:", StringComparison.OrdinalIgnoreCase) ? "about:blank" : url; SourceChanged?.Invoke(this, new CoreWebView2SourceChangedEventArgs(true)); });
                 _ = RefreshHistoryAsync();
                 break;
