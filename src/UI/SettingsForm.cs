@@ -107,7 +107,7 @@ public class SettingsForm : Form
         Left = 16,
         Top = top,
         Width = 540,
-        Anchor = AnchorStyles.Left | AnchorStyles.Right,
+        Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right,
     };
 
     private TabPage BuildGeneralTab()
