@@ -482,12 +482,12 @@ public class WebsiteDirectoryForm : Form
 
         leftHeader = new Panel { Dock = DockStyle.Top, Height = 128, Padding = new Padding(10) };
         var leftButtons = new FlowLayoutPanel { Dock = DockStyle.Fill, WrapContents = true, AutoScroll = false };
-        btnAddGroup = B("", 74);
-        btnAddSubGroup = B("", 96);
-        btnAddWebsite = B("", 104);
+        btnAddGroup = B("+ Nhóm", 74);
+        btnAddSubGroup = B("+ Sub nhóm", 96);
+        btnAddWebsite = B("+ Website", 104);
         btnAddWebsite.Font = new Font("Segoe UI Semibold", 9.5f, FontStyle.Bold);
-        btnEdit = B("", 58);
-        btnDelete = B("", 58);
+        btnEdit = B("Sửa", 58);
+        btnDelete = B("Xóa", 58);
         leftButtons.Controls.AddRange(new Control[] { btnAddGroup, btnAddSubGroup, btnAddWebsite, btnEdit, btnDelete });
         leftHeader.Controls.Add(leftButtons);
 
@@ -498,7 +498,7 @@ public class WebsiteDirectoryForm : Form
         contentHeader = new Panel { Dock = DockStyle.Top, Height = 68, Padding = new Padding(16, 10, 16, 8) };
         lblBreadcrumb = new Label { Text = "Tất cả website", Font = new Font("Segoe UI Semibold", 14), AutoSize = true, Location = new Point(16, 10) };
         lblCount = new Label { Text = "0 website", ForeColor = Color.DimGray, AutoSize = true, Location = new Point(18, 41) };
-        var btnAddWebsiteHeader = B("", 126);
+        var btnAddWebsiteHeader = B("+ Website", 126);
         btnAddWebsiteHeader.Name = "btnAddWebsiteHeader";
         btnAddWebsiteHeader.Dock = DockStyle.Right;
         btnAddWebsiteHeader.Margin = new Padding(8);
@@ -520,9 +520,9 @@ public class WebsiteDirectoryForm : Form
 
         bottomBar = new Panel { Dock = DockStyle.Bottom, Height = 52, Padding = new Padding(12, 9, 12, 9) };
         var bottomButtons = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.RightToLeft, WrapContents = false };
-        btnRefresh = B("", 84);
-        btnBackup = B("", 92);
-        btnDatabase = B("", 150);
+        btnRefresh = B("Làm mới", 84);
+        btnBackup = B("Sao lưu", 92);
+        btnDatabase = B("Cơ sở dữ liệu ▾", 150);
         bottomButtons.Controls.AddRange(new Control[] { btnRefresh, btnBackup, btnDatabase });
         bottomBar.Controls.Add(bottomButtons);
 
