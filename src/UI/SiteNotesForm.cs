@@ -22,7 +22,7 @@ public class SiteNotesForm : Form
         StartPosition = FormStartPosition.CenterParent;
         _list.Columns.Add("Website", 150);
         _list.Columns.Add("Cập nhật", 130);
-        _list.SelectedIndexChanged += (_, _) => { if (_list.SelectedItems.Count > 0) Show((SiteNoteEntry)_list.SelectedItems[0].Tag); };
+        _list.SelectedIndexChanged += (_, _) => { if (_list.SelectedItems.Count > 0) ShowNote((SiteNoteEntry)_list.SelectedItems[0].Tag); };
 
         var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 42, FlowDirection = FlowDirection.RightToLeft, Padding = new Padding(6) };
         var btnClose = new Button { Text = "Đóng", Width = 90 };
@@ -40,12 +40,12 @@ public class SiteNotesForm : Form
         Controls.Add(buttons);
 
         _current = SiteNotesManager.GetForUrl(url);
-        Show(_current);
+        ShowNote(_current);
         LoadList();
         ThemeManager.ApplyToControl(this);
     }
 
-    private void Show(SiteNoteEntry note)
+    private void ShowNote(SiteNoteEntry note)
     {
         _current = note;
         _lblSite.Text = "📝 " + note.Host;

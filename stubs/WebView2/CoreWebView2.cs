@@ -91,7 +91,7 @@ return ks.reduce((p,k)=>p.then(()=>ask(k).then(s=>{if(s==='deny')throw new DOMEx
     public bool IsMuted
     {
         get => _muted;
-        set { _muted = value; _ = EvaluateAsync("window.__bpSetMuted&&window.__bpSetMuted(" + (value ? "true" : "false") + ")"); }
+        set { _muted = value; _ = ExecuteScriptAsync("window.__bpSetMuted&&window.__bpSetMuted(" + (value ? "true" : "false") + ")"); }
     }
 
     public event EventHandler<CoreWebView2NavigationStartingEventArgs>? NavigationStarting;
@@ -153,8 +153,6 @@ return ks.reduce((p,k)=>p.then(()=>ask(k).then(s=>{if(s==='deny')throw new DOMEx
         catch { return "null"; }
     }
 
-    private Task<string> EvaluateAsync(string js) => ExecuteScriptAsync(js);
-
     public async Task<string> AddScriptToExecuteOnDocumentCreatedAsync(string javaScript)
     {
         var r = await SendAsync("Page.addScriptToEvaluateOnNewDocument", new { source = javaScript }).ConfigureAwait(false);
@@ -179,7 +177,7 @@ return ks.reduce((p,k)=>p.then(()=>ask(k).then(s=>{if(s==='deny')throw new DOMEx
     }
 
     public void PostWebMessageAsJson(string webMessageAsJson)
-        => _ = EvaluateAsync("window.chrome&&window.chrome.webview&&window.chrome.webview.__dispatch(" + webMessageAsJson + ")");
+        => _ = ExecuteScriptAsync("window.chrome&&window.chrome.webview&&window.chrome.webview.__dispatch(" + webMessageAsJson + ")");
 
     public void PostWebMessageAsString(string webMessageAsString) => PostWebMessageAsJson(JsonSerializer.Serialize(webMessageAsString));
 
@@ -365,7 +363,7 @@ return ks.reduce((p,k)=>p.then(()=>ask(k).then(s=>{if(s==='deny')throw new DOMEx
     /// </summary>
     private async Task RefreshTitleAsync()
     {
-        using var doc = JsonDocument.Parse(await EvaluateAsync("document.title||location.href").ConfigureAwait(false));
+        using var doc = JsonDocument.Parse(await ExecuteScriptAsync("document.title||location.href").ConfigureAwait(false));
         string title = doc.RootElement.ValueKind == JsonValueKind.String ? doc.RootElement.GetString()! : DocumentTitle;
         Post(() =>
         {
@@ -425,7 +423,7 @@ return ks.reduce((p,k)=>p.then(()=>ask(k).then(s=>{if(s==='deny')throw new DOMEx
         };
         if (args.State == CoreWebView2PermissionState.Allow && name != null && Uri.TryCreate(Source, UriKind.Absolute, out var u))
             try { await Environment.Connection.SendAsync("Browser.grantPermissions", new { origin = u.GetLeftPart(UriPartial.Authority), permissions = new[] { name } }); } catch { }
-        await EvaluateAsync($"window.__bpPermResolve&&window.__bpPermResolve({id},'{answer}')");
+        await ExecuteScriptAsync($"window.__bpPermResolve&&window.__bpPermResolve({id},'{answer}')");
     }
 
     private void OnRequestPaused(JsonElement p)
