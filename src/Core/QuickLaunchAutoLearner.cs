@@ -12,6 +12,7 @@ namespace BrowserPro.Core;
 public sealed class QuickLaunchAutoLearner : IDisposable
 {
     private readonly object _sync = new();
+    private readonly object _scanning = new();
     private System.Threading.Timer? _timer;
     private HashSet<int>? _seen;
 
@@ -40,11 +41,13 @@ public sealed class QuickLaunchAutoLearner : IDisposable
 
     /// <summary>
     /// The first look only records what is already running, so only applications started later
-    /// are learned.
+    /// are learned. A look that comes while another still runs is skipped, and Stop never waits
+    /// for one.
     /// </summary>
     internal void Scan()
     {
-        lock (_sync)
+        if (!Monitor.TryEnter(_scanning)) return;
+        try
         {
             if (!QuickLaunchRepository.GetBool("AutoLearnApplications", true)) return;
             var processes = Process.GetProcesses();
@@ -65,6 +68,7 @@ public sealed class QuickLaunchAutoLearner : IDisposable
                 Learned?.Invoke(alias);
             }
         }
+        finally { Monitor.Exit(_scanning); }
     }
 
     private static string? ExecutablePath(Process process)

@@ -26,7 +26,7 @@ public static class SeoCrawlerService {
             // Non-HTML responses keep only status and URL; title, word count and the rest stay at
             // their defaults.
             if(!(res.Content.Headers.ContentType?.MediaType??"").Contains("html",StringComparison.OrdinalIgnoreCase))return p;
-            var html=await res.Content.ReadAsStringAsync(ct);p.Title=Decode(Tag(html,"title"));p.Description=Decode(Meta(html,"description"));p.Robots=Decode(Meta(html,"robots"));p.Canonical=Decode(LinkRel(html,"canonical"));p.H1=Decode(Strip(Tag(html,"h1")));p.Words=System.Text.RegularExpressions.Regex.Matches(Strip(html),@"\b[\p{L}\p{N}][\p{L}\p{N}'’-]*\b").Count;
+            var html=await res.Content.ReadAsStringAsync(ct);p.Title=Decode(Tag(html,"title"));p.Description=Decode(Meta(html,"description"));p.Robots=Decode(Meta(html,"robots"));p.Canonical=Decode(LinkRel(html,"canonical"));if(p.Canonical.Length>0&&TryAbsolute(u,p.Canonical,out var canonical))p.Canonical=canonical.ToString();p.H1=Decode(Strip(Tag(html,"h1")));p.Words=System.Text.RegularExpressions.Regex.Matches(Strip(html),@"\b[\p{L}\p{N}][\p{L}\p{N}'’-]*\b").Count;
             // Counts every href that resolves to the same origin, duplicates included, so this can
             // exceed the number of links the crawler queues.
             var links=ExtractLinks(html).ToList();p.InternalLinks=links.Count(x=>TryAbsolute(u,x,out var a)&&a.GetLeftPart(UriPartial.Authority).Equals(origin,StringComparison.OrdinalIgnoreCase));

@@ -15,6 +15,5 @@ public enum DebugEventKind
     Media,
     Shield,
     Info,
-    Error,
     Custom
 }

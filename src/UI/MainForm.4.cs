@@ -188,7 +188,7 @@ public partial class MainForm : Form
             core.ProcessFailed += (s, e) =>
             {
                 ErrorLogger.Log($"WebView2 process failed ({e.ProcessFailedKind})", new Exception(e.ProcessFailedKind.ToString()));
-                DebugCaptureManager.Add(tab, DebugEventKind.Error, "WebView2 process failed", null, null, null, e.ProcessFailedKind.ToString());
+                DebugCaptureManager.Add(tab, DebugEventKind.Process, "WebView2 process failed", null, null, null, e.ProcessFailedKind.ToString());
                 if (tab == CurrentTab)
                     statusLabel.Text = "⚠ Trang gặp sự cố — thử tải lại (F5).";
             };
@@ -509,7 +509,7 @@ public partial class MainForm : Form
                         if (details.TryGetProperty("url", out var u)) url = u.GetString() ?? "";
                         // Exceptions with no exceptionDetails are ignored. The full raw details
                         // are kept as the event payload.
-                        DebugCaptureManager.Add(tab, DebugEventKind.Error, msg, url, null, null, details.GetRawText());
+                        DebugCaptureManager.Add(tab, DebugEventKind.JavaScriptError, msg, url, null, null, details.GetRawText());
                     }
                 }
                 catch { }

@@ -20,13 +20,21 @@ public partial class MainForm : Form
         // Old pages are captured before any new tab is created, so the close loop below removes
         // only the tabs that existed before the restore and never the ones just added.
         var oldPages = replaceCurrent ? _tabs.Select(x => x.Page).ToList() : new List<TabPage>();
-        BrowserTab? firstNew = null;
+        BrowserTab? firstNew = null, previous = null;
         foreach (var state in list)
         {
             // Only the first restored tab may take focus, and only for a foreground restore. Later
             // tabs are created unselected, so selection does not hop through every restored tab.
             var tab = await CreateTabAsync(state.Url, incognito: false, selectTab: !background && firstNew is null);
             firstNew ??= tab;
+            // Each later tab is moved right after the one restored before it, so the tabs keep the
+            // session's order wherever CreateTabAsync inserted them.
+            if (previous is not null && tabControl.TabPages.IndexOf(tab.Page) != tabControl.TabPages.IndexOf(previous.Page) + 1)
+            {
+                tabControl.TabPages.Remove(tab.Page);
+                tabControl.TabPages.Insert(tabControl.TabPages.IndexOf(previous.Page) + 1, tab.Page);
+            }
+            previous = tab;
             tab.IsPinned = state.IsPinned;
             tab.IsMuted = state.IsMuted;
             // The mute flag is also pushed to the live WebView when its core already exists. Any

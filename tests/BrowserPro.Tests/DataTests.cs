@@ -114,4 +114,15 @@ public class DataTests
         MediaDetector.AddOrRefresh(list, MediaDetector.TryDetectResponse("https://cdn.example/c.mp3", "", null)!, 2);
         Assert.Equal(new[] { "https://cdn.example/b.mp3", "https://cdn.example/c.mp3" }, list.Select(x => x.Url));
     }
+
+    [Fact]
+    public void SeoCrawlerResolvesARelativeCanonicalBeforeComparingIt()
+    {
+        using var server = new PageServer()
+            .Add("/g-home.html", "<html><head><title>Nhà</title><link rel=\"canonical\" href=\"g-home.html\"></head><body><a href=\"g-other.html\">khác</a></body></html>")
+            .Add("/g-other.html", "<html><head><title>Khác</title><link rel=\"canonical\" href=\"/g-home.html\"></head></html>");
+        var summary = SeoCrawlerService.CrawlAsync(server.Root + "g-home.html", 5, 1, null, CancellationToken.None).GetAwaiter().GetResult();
+        Assert.False(summary.Pages.Single(p => p.Url.EndsWith("g-home.html")).CanonicalConflict);
+        Assert.True(summary.Pages.Single(p => p.Url.EndsWith("g-other.html")).CanonicalConflict);
+    }
 }

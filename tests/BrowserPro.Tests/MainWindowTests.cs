@@ -1,4 +1,5 @@
 using BrowserPro.Core;
+using BrowserPro.Models;
 using BrowserPro.UI;
 
 namespace BrowserPro.Tests;
@@ -42,6 +43,27 @@ public class MainWindowTests
         window.ProductivityReader();
         Ui.PumpUntil(() => window.GetOpenTabInfos().Count == 2 && Title(window).Contains("Bài báo"), 60);
         Assert.Equal("about:blank", window.GetProductivityPageInfo().Url);
+        window.Close();
+    }
+
+    [Fact]
+    public void SessionTabsReopenInTheSessionsOrderInTheForegroundAndTheBackground()
+    {
+        using var server = new PageServer().Add("/", "<!doctype html><title>đầu</title>");
+        foreach (var name in new[] { "alpha", "beta", "gamma", "x", "y", "z" }) server.Add("/" + name, $"<!doctype html><title>{name}</title>");
+        SettingsManager.Current.RestoreSessionOnStartup = false;
+        SettingsManager.Current.NewTabAtEnd = false;
+        SettingsManager.Current.OpenNewTabNextToCurrent = true;
+        using var window = new MainForm(new List<string> { server.Root }, false);
+        window.Show();
+        Ui.PumpUntil(() => Title(window) == "đầu", 60);
+        List<SessionTabState> States(params string[] names) => names.Select(n => new SessionTabState { Url = server.Root + n }).ToList();
+
+        Ui.Await(window.OpenSessionStatesAsync(States("alpha", "beta", "gamma"), false, false), 60);
+        Ui.Await(window.OpenSessionStatesAsync(States("x", "y", "z"), true, false), 60);
+        var expected = new[] { "đầu", "alpha", "x", "y", "z", "beta", "gamma" };
+        Ui.PumpUntil(() => window.GetOpenTabInfos().Select(t => t.Title).SequenceEqual(expected), 60);
+        Assert.Equal("alpha", Title(window));
         window.Close();
     }
 }
