@@ -531,6 +531,9 @@ public partial class MainForm : Form
     private void SetTabLoading(BrowserTab tab, bool loading)
     {
         tab.IsLoading = loading;
+        // The spinner timer repaints the strip only while a tab loads, so the end of a load
+        // repaints it once more.
+        tabControl.Invalidate();
         if (tab != CurrentTab) return;
         btnReload.Text = loading ? "✕" : "⟳";
         statusLabel.Text = loading ? "Đang tải..." : "Xong";

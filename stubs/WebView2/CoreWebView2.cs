@@ -25,6 +25,9 @@ if(window.Notification){Notification.requestPermission=cb=>ask('Notifications').
 const g=navigator.geolocation;if(g){const gc=g.getCurrentPosition.bind(g);g.getCurrentPosition=(ok,err,o)=>{ask('Geolocation').then(s=>s==='deny'?(err&&err({code:1,message:'User denied Geolocation'})):gc(ok,err,o))}}
 const md=navigator.mediaDevices;if(md&&md.getUserMedia){const gum=md.getUserMedia.bind(md);md.getUserMedia=c=>{const ks=[];if(c&&c.video)ks.push('Camera');if(c&&c.audio)ks.push('Microphone');
 return ks.reduce((p,k)=>p.then(()=>ask(k).then(s=>{if(s==='deny')throw new DOMException('Permission denied','NotAllowedError')})),Promise.resolve()).then(()=>gum(c))}}
+document.addEventListener('click',e=>{const a=e.target&&e.target.closest?e.target.closest('a[href]'):null;
+if(a&&!e.defaultPrevented&&!/^(https?|javascript|data|blob|about|file):$/.test(a.protocol)){e.preventDefault();send('nav',a.href)}});
+let title;new MutationObserver(()=>{if(document.readyState!=='loading'&&document.title!==title){title=document.title;send('title',title)}}).observe(document,{subtree:true,childList:true,characterData:true});
 })();";
 
     private static readonly JsonSerializerOptions ScriptResultJson = new() { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
@@ -137,9 +140,21 @@ return ks.reduce((p,k)=>p.then(()=>ask(k).then(s=>{if(s==='deny')throw new DOMEx
 
     public void Reload() => _ = SendAsync("Page.reload");
     public void Stop() => _ = SendAsync("Page.stopLoading");
-    public void GoBack() { if (CanGoBack) GoToHistory(_historyIndex - 1); }
-    public void GoForward() { if (CanGoForward) GoToHistory(_historyIndex + 1); }
-    private void GoToHistory(int index) => _ = SendAsync("Page.navigateToHistoryEntry", new { entryId = _history[index].GetProperty("id").GetInt32() });
+    public void GoBack() => _ = GoToHistoryAsync(-1);
+    public void GoForward() => _ = GoToHistoryAsync(1);
+
+    /// <summary>
+    /// The entry is counted from the history as chromium holds it now, whose current index is
+    /// already the target of a back or forward still under way.
+    /// </summary>
+    private async Task GoToHistoryAsync(int step)
+    {
+        var r = await SendAsync("Page.getNavigationHistory").ConfigureAwait(false);
+        var entries = r.GetProperty("entries");
+        int index = r.GetProperty("currentIndex").GetInt32() + step;
+        if (index >= 0 && index < entries.GetArrayLength())
+            await SendAsync("Page.navigateToHistoryEntry", new { entryId = entries[index].GetProperty("id").GetInt32() }).ConfigureAwait(false);
+    }
 
     public async Task<string> ExecuteScriptAsync(string javaScript)
     {
@@ -315,7 +330,8 @@ return ks.reduce((p,k)=>p.then(()=>ask(k).then(s=>{if(s==='deny')throw new DOMEx
                 string url = frame.TryGetProperty("unreachableUrl", out var unreachable) ? unreachable.GetString()!
                     : frame.GetProperty("url").GetString() + (frame.TryGetProperty("urlFragment", out var frag) ? frag.GetString() : "");
                 Post(() => { Source = url.StartsWith("data:", StringComparison.OrdinalIgnoreCase) ? "about:blank" : url; SourceChanged?.Invoke(this, new CoreWebView2SourceChangedEventArgs(true)); });
-                _ = RefreshHistoryAsync();
+                // A page restored from the back-forward cache fires no load event.
+                if (p.TryGetProperty("type", out var type) && type.GetString() == "BackForwardCacheRestore") _ = OnLoadedAsync(200);
                 break;
             case "Page.navigatedWithinDocument":
                 string within = p.GetProperty("url").GetString()!;
@@ -323,7 +339,7 @@ return ks.reduce((p,k)=>p.then(()=>ask(k).then(s=>{if(s==='deny')throw new DOMEx
                 _ = RefreshHistoryAsync();
                 break;
             case "Page.loadEventFired":
-                if (_skipNextLoad) { _skipNextLoad = false; break; }
+                if (_skipNextLoad) { _skipNextLoad = false; _ = RefreshHistoryAsync(); break; }
                 _ = OnLoadedAsync(_documentStatus);
                 break;
             case "Page.domContentEventFired":
@@ -350,9 +366,14 @@ return ks.reduce((p,k)=>p.then(()=>ask(k).then(s=>{if(s==='deny')throw new DOMEx
         }
     }
 
+    /// <summary>
+    /// The history is read once the page has loaded, when chromium has committed its entry, and
+    /// before NavigationCompleted, whose handlers read CanGoBack and CanGoForward.
+    /// </summary>
     private async Task OnLoadedAsync(int status)
     {
         if (_muted) IsMuted = true;
+        await RefreshHistoryAsync().ConfigureAwait(false);
         await RefreshTitleAsync().ConfigureAwait(false);
         Post(() => NavigationCompleted?.Invoke(this, new CoreWebView2NavigationCompletedEventArgs(true, CoreWebView2WebErrorStatus.Unknown, status)));
     }
@@ -404,6 +425,13 @@ return ks.reduce((p,k)=>p.then(()=>ask(k).then(s=>{if(s==='deny')throw new DOMEx
                 break;
             case "perm":
                 Post(() => OnPermission(data.GetProperty("id").GetInt32(), data.GetProperty("k").GetString() ?? ""));
+                break;
+            case "nav":
+                string link = data.GetString() ?? "";
+                Post(() => RaiseStartingCancelled(link));
+                break;
+            case "title":
+                _ = RefreshTitleAsync();
                 break;
         }
     }
