@@ -5,7 +5,7 @@ namespace BrowserPro.UI;
 
 /// <summary>
 /// The bookmarks of BookmarkManager by folder: search, open, edit (title, address, folder),
-/// pin to the bookmarks bar, delete, and HTML / Chrome JSON import and HTML export.
+/// delete, and HTML / Chrome JSON import and HTML export.
 /// </summary>
 public class BookmarksForm : Form
 {
@@ -26,7 +26,6 @@ public class BookmarksForm : Form
         _list.Columns.Add("Tiêu đề", 250);
         _list.Columns.Add("Địa chỉ", 330);
         _list.Columns.Add("Thư mục", 120);
-        _list.Columns.Add("Thanh bookmark", 100);
         _list.DoubleClick += (_, _) => OpenSelected();
         _search.PlaceholderText = "Tìm bookmark...";
         _search.TextChanged += (_, _) => LoadData();
@@ -39,7 +38,7 @@ public class BookmarksForm : Form
         foreach (var (text, action) in new (string, Action)[]
         {
             ("Mở", OpenSelected), ("Mở tab mới", () => { if (Selected is { } b) _owner.OpenInNewTab(b.Url); }), ("Sửa...", EditSelected),
-            ("Ghim/Bỏ ghim thanh", TogglePinned), ("Xóa", DeleteSelected), ("Nhập HTML...", ImportHtml), ("Nhập Chrome JSON...", ImportChrome), ("Xuất HTML...", ExportHtml),
+            ("Xóa", DeleteSelected), ("Nhập HTML...", ImportHtml), ("Nhập Chrome JSON...", ImportChrome), ("Xuất HTML...", ExportHtml),
         })
         {
             var button = new Button { Text = text, AutoSize = true };
@@ -88,7 +87,6 @@ public class BookmarksForm : Form
             var item = new ListViewItem(b.Title) { Tag = b };
             item.SubItems.Add(b.Url);
             item.SubItems.Add(b.Folder ?? "");
-            item.SubItems.Add(b.PinnedOnBar ? "✓" : "");
             _list.Items.Add(item);
         }
         _list.EndUpdate();
@@ -110,13 +108,6 @@ public class BookmarksForm : Form
         if (folder == null) return;
         if (!BookmarkManager.Update(b.Url, url.Trim(), title.Trim(), string.IsNullOrWhiteSpace(folder) ? null : folder.Trim()))
             MessageBox.Show(this, "Không sửa được bookmark (địa chỉ mới đã có?).", "Bookmark", MessageBoxButtons.OK, MessageBoxIcon.Information);
-    }
-
-    private void TogglePinned()
-    {
-        if (Selected is not { } b) return;
-        BookmarkManager.Remove(b.Url);
-        BookmarkManager.Add(b.Url, b.Title, !b.PinnedOnBar, b.Folder);
     }
 
     private void DeleteSelected()

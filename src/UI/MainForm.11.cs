@@ -62,7 +62,7 @@ public partial class MainForm : Form
             Text = "TelteZo",
             AutoSize = true,
             TextAlign = ContentAlignment.MiddleLeft,
-            Anchor = AnchorStyles.Left,
+            Anchor = AnchorStyles.Top | AnchorStyles.Left,
             Margin = new Padding(0, 0, 8, 0),
             Font = new Font(Font.FontFamily, 9.5f, FontStyle.Bold),
             Visible = SettingsManager.Current.ShowBrandNameInToolbar
@@ -89,7 +89,7 @@ public partial class MainForm : Form
             Text = "🔓",
             Width = 24,
             TextAlign = ContentAlignment.MiddleCenter,
-            Anchor = AnchorStyles.Left | AnchorStyles.Right,
+            Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right,
             Cursor = Cursors.Hand
         };
         lblSecure.Click += (s, e) => OpenPageInfo();
@@ -372,7 +372,7 @@ public partial class MainForm : Form
         addressBar.TextChanged += AddressBar_TextChanged;
         addressBar.Enter += AddressBar_Enter;
         addressBar.Leave += AddressBar_Leave;
-        addressSuggestions.MouseClick += AddressSuggestions_MouseClick;
+        addressSuggestions.MouseUp += AddressSuggestions_MouseClick;
         addressSuggestions.KeyDown += AddressSuggestions_KeyDown;
 
         proSidebar = new Panel { Dock = DockStyle.Right, Width = 42, Padding = new Padding(3, 6, 3, 6) };

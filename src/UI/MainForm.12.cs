@@ -270,7 +270,7 @@ namespace BrowserPro.UI
             _passwordBox = new TextBox { Left = 16, Top = 44, Width = 348, UseSystemPasswordChar = true };
             _errorLabel = new Label { Left = 16, Top = 72, Width = 348, ForeColor = Color.IndianRed, Text = "" };
 
-            var ok = new Button { Text = "Mở khóa", Left = 176, Top = 110, Width = 90, DialogResult = DialogResult.OK };
+            var ok = new Button { Text = "Mở khóa", Left = 176, Top = 110, Width = 90 };
             var cancel = new Button { Text = "Hủy", Left = 272, Top = 110, Width = 90, DialogResult = DialogResult.Cancel };
 
             ok.Click += (s, e) =>
@@ -285,9 +285,6 @@ namespace BrowserPro.UI
                 else
                 {
                     _errorLabel.Text = "Sai mật khẩu, thử lại.";
-                    // Resetting DialogResult to None cancels the OK set by the button itself,
-                    // which would otherwise close the form after the click.
-                    DialogResult = DialogResult.None;
                 }
             };
 

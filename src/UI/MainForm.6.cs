@@ -591,9 +591,13 @@ public partial class MainForm : Form
                 btn.FlatAppearance.BorderSize = 0;
                 // The URL is read from Tag at click time, not captured from the entry.
                 btn.Click += (s, e) => NavigateCurrentTab((string)((Control)s!).Tag!);
-                btn.MouseDown += (s, e) =>
+                // The drag starts only once the pressed mouse has moved past the system drag size,
+                // so a plain click still reaches Click.
+                var pressedAt = Point.Empty;
+                btn.MouseDown += (s, e) => pressedAt = e.Location;
+                btn.MouseMove += (s, e) =>
                 {
-                    if (e.Button == MouseButtons.Left)
+                    if (e.Button == MouseButtons.Left && (Math.Abs(e.X - pressedAt.X) > SystemInformation.DragSize.Width || Math.Abs(e.Y - pressedAt.Y) > SystemInformation.DragSize.Height))
                         btn.DoDragDrop(btn.Tag!, DragDropEffects.Move);
                 };
                 btn.DragEnter += (s, e) =>

@@ -146,6 +146,7 @@ public class ProductivityHubForm : Form
         btnCloseLeft.Click += (_, _) => WithSelectedTab(i => { if (ConfirmBatch("đóng các tab bên trái")) { _owner.ProductivityCloseTabsLeft(i); RefreshAll(); } });
         btnCloseRight.Click += (_, _) => WithSelectedTab(i => { if (ConfirmBatch("đóng các tab bên phải")) { _owner.ProductivityCloseTabsRight(i); RefreshAll(); } });
         btnCloseDuplicates.Click += (_, _) => { if (ConfirmBatch("đóng các tab trùng URL")) { _owner.ProductivityCloseDuplicates(); RefreshAll(); } };
+        btnClose.Click += (_, _) => Close();
         btnBatchPin.Click += (_, _) => ForSelectedTabs(i => _owner.TogglePinFromManager(i), refresh: true);
         btnBatchMute.Click += (_, _) => ForSelectedTabs(i => _owner.ToggleMuteFromManager(i), refresh: true);
         btnBatchSleep.Click += (_, _) => ForSelectedTabs(i => _owner.ProductivitySleepTab(i), refresh: true);

@@ -83,9 +83,6 @@ public class ShortUrlEditForm : Form
         if (string.IsNullOrWhiteSpace(name))
         {
             MessageBox.Show(this, "Hãy nhập tên shortcut / tên nhóm.", "Short URL", MessageBoxButtons.OK, MessageBoxIcon.Information);
-            // OK is marked DialogResult.OK, so without resetting to None the form would close
-            // despite the error.
-            DialogResult = DialogResult.None;
             return;
         }
         if (!chkSeparator.Checked)
@@ -94,7 +91,6 @@ public class ShortUrlEditForm : Form
             if (!Uri.TryCreate(url, UriKind.Absolute, out _))
             {
                 MessageBox.Show(this, "URL không hợp lệ.", "Short URL", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                DialogResult = DialogResult.None;
                 return;
             }
         }
@@ -114,6 +110,8 @@ public class ShortUrlEditForm : Form
         Entry.IsSeparator = chkSeparator.Checked;
         // Falls back to the enum's default if nothing is selected.
         Entry.OpenMode = cboOpenMode.SelectedItem is ShortUrlOpenMode mode ? mode : default;
+        // OK is set only once the input is accepted, so a refused input keeps the dialog open.
+        DialogResult = DialogResult.OK;
     }
 
     /// <summary>
@@ -229,7 +227,6 @@ public class ShortUrlEditForm : Form
         bottomPanel.Padding = new Padding(0, 6, 0, 0);
         btnOk.Text = "Lưu";
         btnOk.Width = 92;
-        btnOk.DialogResult = DialogResult.OK;
         btnCancel.Text = "Hủy";
         btnCancel.Width = 92;
         btnCancel.DialogResult = DialogResult.Cancel;

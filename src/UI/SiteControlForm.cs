@@ -49,9 +49,10 @@ public class SiteControlForm : Form
         btnForget.Click += (_, _) => { SitePermissionsManager.Forget(_host); lstPermissions.Items.Clear(); };
         btnDenyAll.Click += (_, _) => { SitePermissionsManager.DenyAll(_host); lstPermissions.Items.Clear(); lstPermissions.Items.Add("Đã chặn mọi quyền"); };
         btnReset.Click += (_, _) => { SiteSettingsManager.ResetSite(_host); SiteZoomManager.Set(_host, 1.0); _owner.ReloadCurrentTabFromSiteControl(); Close(); };
-        var btnSave = new Button { Text = "Lưu và áp dụng", Left = 290, Top = 480, Width = 120, DialogResult = DialogResult.OK };
-        var btnCancel = new Button { Text = "Đóng", Left = 416, Top = 480, Width = 84, DialogResult = DialogResult.Cancel };
-        btnSave.Click += (_, _) => Save();
+        var btnSave = new Button { Text = "Lưu và áp dụng", Left = 290, Top = 480, Width = 120 };
+        var btnCancel = new Button { Text = "Đóng", Left = 416, Top = 480, Width = 84 };
+        btnSave.Click += (_, _) => { Save(); Close(); };
+        btnCancel.Click += (_, _) => Close();
         AcceptButton = btnSave;
         CancelButton = btnCancel;
         foreach (var c in new Control[] { chkJavaScript, cboAds, numZoom, chkNeverDiscard, chkIncognito, txtUserAgent, txtCss, btnForget, btnDenyAll, btnReset, btnSave })

@@ -33,9 +33,8 @@ public class WebsiteCategoryEditForm : Form
         SetImage();
         btnChooseIcon.Click += (_, _) => Choose();
         btnClearIcon.Click += (_, _) => { _icon = null; SetImage(); };
-        // Setting DialogResult to None cancels the close that btnOk's own DialogResult.OK would
-        // trigger, keeping the dialog open while the trimmed name is blank.
-        btnOk.Click += (_, e) => { if (string.IsNullOrWhiteSpace(CategoryName)) { MessageBox.Show(this, "Vui lòng nhập tên.", "Danh bạ Website", MessageBoxButtons.OK, MessageBoxIcon.Information); DialogResult = DialogResult.None; } };
+        // OK is set only once the trimmed name is not blank, so a blank name keeps the dialog open.
+        btnOk.Click += (_, e) => { if (string.IsNullOrWhiteSpace(CategoryName)) { MessageBox.Show(this, "Vui lòng nhập tên.", "Danh bạ Website", MessageBoxButtons.OK, MessageBoxIcon.Information); } else DialogResult = DialogResult.OK; };
         ThemeManager.ApplyToControl(this);
     }
 
@@ -100,8 +99,8 @@ public class WebsiteCategoryEditForm : Form
         chkEnabled = new CheckBox { Text = "Hiển thị trong danh bạ", Checked = true, AutoSize = true };
         layout.Controls.Add(chkEnabled, 1, 4);
         var buttons = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.RightToLeft, AutoSize = true };
-        btnOk = new Button { Text = "Lưu", Width = 100, DialogResult = DialogResult.OK };
-        btnCancel = new Button { Text = "Hủy", Width = 100, DialogResult = DialogResult.Cancel };
+        btnOk = new Button { Text = "Lưu", Width = 100, AutoSize = true };
+        btnCancel = new Button { Text = "Hủy", Width = 100, AutoSize = true, DialogResult = DialogResult.Cancel };
         buttons.Controls.AddRange(new Control[] { btnOk, btnCancel });
         layout.Controls.Add(buttons, 0, 5);
         layout.SetColumnSpan(buttons, 2);

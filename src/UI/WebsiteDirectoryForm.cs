@@ -462,7 +462,7 @@ public class WebsiteDirectoryForm : Form
         KeyPreview = true;
         toolTip = new ToolTip();
 
-        var header = new Panel { Dock = DockStyle.Top, Height = 94, Padding = new Padding(18, 12, 18, 8) };
+        var header = new Panel { Dock = DockStyle.Top, Width = ClientSize.Width, Height = 94, Padding = new Padding(18, 12, 18, 8) };
         lblTitle = new Label { Text = "🌐 Danh bạ Website", Font = new Font("Segoe UI Semibold", 18), AutoSize = true, Location = new Point(18, 10) };
         lblSubtitle = new Label { Text = "Nhóm  →  Sub nhóm  →  Website • dữ liệu SQLite một file", ForeColor = Color.DimGray, AutoSize = true, Location = new Point(20, 52) };
         txtSearch = new TextBox { PlaceholderText = "Tìm website, URL, mô tả hoặc tags...", Anchor = AnchorStyles.Top | AnchorStyles.Right, Width = 360, Location = new Point(790, 22) };

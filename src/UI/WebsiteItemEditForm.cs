@@ -62,9 +62,9 @@ public class WebsiteItemEditForm : Form
         var btnClearIcon = new Button { Text = "Bỏ icon", Left = 288, Top = 302, Width = 80 };
         btnIcon.Click += (_, _) => ChooseIcon();
         btnClearIcon.Click += (_, _) => { _icon = null; ShowIcon(); };
-        var btnOk = new Button { Text = "Lưu", Left = 304, Top = 350, Width = 80, DialogResult = DialogResult.OK };
+        var btnOk = new Button { Text = "Lưu", Left = 304, Top = 350, Width = 80 };
         var btnCancel = new Button { Text = "Hủy", Left = 390, Top = 350, Width = 80, DialogResult = DialogResult.Cancel };
-        btnOk.Click += (_, _) => { if (!Save()) DialogResult = DialogResult.None; };
+        btnOk.Click += (_, _) => { if (Save()) DialogResult = DialogResult.OK; };
         AcceptButton = btnOk;
         CancelButton = btnCancel;
 
