@@ -18,7 +18,7 @@ public class SessionCenterForm : Form
     {
         _owner = owner;
         Text = "Session Center";
-        Width = 720;
+        Width = 760;
         Height = 480;
         StartPosition = FormStartPosition.CenterParent;
 

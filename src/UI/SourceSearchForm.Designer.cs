@@ -35,7 +35,7 @@ namespace BrowserPro.UI
             colPreview = new System.Windows.Forms.ColumnHeader();
 
             topPanel.Dock = System.Windows.Forms.DockStyle.Top;
-            topPanel.Height = 72;
+            topPanel.Size = new System.Drawing.Size(792, 72);
             topPanel.Padding = new System.Windows.Forms.Padding(10, 8, 10, 6);
 
             txtQuery.SetBounds(10, 10, 480, 28);

@@ -17,7 +17,7 @@ namespace BrowserPro.UI
         public TabGroupsManagerForm()
         {
             Text = "Quản lý nhóm tab";
-            Width = 480;
+            Width = 560;
             Height = 420;
             StartPosition = FormStartPosition.CenterParent;
 

@@ -64,6 +64,7 @@ namespace BrowserPro.UI
             rootLayout.RowStyles.Add(new RowStyle(SizeType.Absolute, 52F));
 
             // headerPanel
+            headerPanel.Size = new System.Drawing.Size(784, 76);
             headerPanel.Controls.Add(lblCount);
             headerPanel.Controls.Add(txtSearch);
             headerPanel.Controls.Add(lblTitle);

@@ -124,6 +124,7 @@ namespace BrowserPro.UI
             root.Controls.Add(lstTabs, 0, 2);
             root.Controls.Add(footer, 0, 3);
 
+            header.Size = new System.Drawing.Size(264, 36);
             header.Controls.Add(btnNewTab);
             header.Controls.Add(lblTitle);
             header.Dock = System.Windows.Forms.DockStyle.Fill;
