@@ -35,10 +35,10 @@ partial class DeveloperWorkspaceForm
 
         tool.Items.AddRange(new ToolStripItem[] { btnCapture, btnRefresh, new ToolStripSeparator(), new ToolStripLabel("Lọc:"), txtFilter, new ToolStripSeparator(), btnCompareCurrent, btnCompareSelected, new ToolStripSeparator(), btnRename, btnDelete, btnExport, btnImport, new ToolStripSeparator(), btnCopyUrl, btnOpenUrl });
         tool.Dock = DockStyle.Top;
-        splitMain.Dock = DockStyle.Fill; splitMain.SplitterDistance = 500; splitMain.Panel1MinSize = 360; splitMain.Panel2MinSize = 520;
+        splitMain.Dock = DockStyle.Fill; splitMain.Size = new Size(1500, 850); splitMain.SplitterDistance = 500; splitMain.Panel1MinSize = 360; splitMain.Panel2MinSize = 520;
         listSnapshots.Dock = DockStyle.Fill; listSnapshots.View = View.Details; listSnapshots.FullRowSelect = true; listSnapshots.HideSelection = false; listSnapshots.MultiSelect = true;
         listSnapshots.Columns.AddRange(new[] { colName, colTime, colHost, colElements, colScripts }); splitMain.Panel1.Controls.Add(listSnapshots);
-        splitPreview.Dock = DockStyle.Fill; splitPreview.Orientation = Orientation.Horizontal; splitPreview.SplitterDistance = 560; splitPreview.Panel1MinSize = 300; splitPreview.Panel2MinSize = 100;
+        splitPreview.Dock = DockStyle.Fill; splitPreview.Size = new Size(996, 850); splitPreview.Orientation = Orientation.Horizontal; splitPreview.SplitterDistance = 560; splitPreview.Panel1MinSize = 300; splitPreview.Panel2MinSize = 100;
         previewTabs.Dock = DockStyle.Fill;
         foreach (var tab in new[] { tabDom, tabHead, tabJs, tabCss }) tab.Controls.Add(tabDom == tab ? viewDom : tabHead == tab ? viewHead : tabJs == tab ? viewJs : viewCss);
         viewDom.Dock = viewHead.Dock = viewJs.Dock = viewCss.Dock = DockStyle.Fill;

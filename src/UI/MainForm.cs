@@ -211,8 +211,9 @@ public partial class MainForm : Form
 
     private void ConfigureDesignerUi()
     {
-        brandLogo.Click += (_, _) =>
+        brandLogo.Click += (_, e) =>
         {
+            if (e is MouseEventArgs { Button: not MouseButtons.Left }) return;
             // Logo: mở tab mới hoặc quay về trang chủ, tùy BrandLogoOpensNewTab.
             if (SettingsManager.Current.BrandLogoOpensNewTab)
                 CreateTabAsync(null, _isIncognitoWindow, true);
@@ -224,7 +225,7 @@ public partial class MainForm : Form
             if (SettingsManager.Current.BrandLogoDoubleClickOpensAbout)
                 new AboutForm().Show(this);
         };
-        brandName.Click += (_, _) => CreateTabAsync(null, _isIncognitoWindow, true);
+        brandName.Click += (_, e) => { if (e is not MouseEventArgs { Button: not MouseButtons.Left }) CreateTabAsync(null, _isIncognitoWindow, true); };
 
         btnCommandCenter.Click += (_, _) => OpenCommandCenter();
         btnWorkspaces.Click += (_, _) => new WorkspacesForm(this).Show(this);

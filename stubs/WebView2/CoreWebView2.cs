@@ -149,11 +149,22 @@ let title;new MutationObserver(()=>{if(document.readyState!=='loading'&&document
     /// </summary>
     private async Task GoToHistoryAsync(int step)
     {
-        var r = await SendAsync("Page.getNavigationHistory").ConfigureAwait(false);
-        var entries = r.GetProperty("entries");
-        int index = r.GetProperty("currentIndex").GetInt32() + step;
-        if (index >= 0 && index < entries.GetArrayLength())
+        var (entries, current) = await GetHistoryAsync().ConfigureAwait(false);
+        int index = current + step;
+        if (index >= 0 && index < entries.Length)
             await SendAsync("Page.navigateToHistoryEntry", new { entryId = entries[index].GetProperty("id").GetInt32() }).ConfigureAwait(false);
+    }
+
+    /// <summary>
+    /// chromium keeps the about:blank a new target is created on as its first entry; a WebView2
+    /// starts on no entry, so that one is left out.
+    /// </summary>
+    private async Task<(JsonElement[] entries, int index)> GetHistoryAsync()
+    {
+        var r = await SendAsync("Page.getNavigationHistory").ConfigureAwait(false);
+        var entries = r.GetProperty("entries").EnumerateArray().Select(e => e.Clone()).ToArray();
+        int skip = entries.Length > 0 && entries[0].GetProperty("url").GetString() == "about:blank" ? 1 : 0;
+        return (entries.Skip(skip).ToArray(), r.GetProperty("currentIndex").GetInt32() - skip);
     }
 
     public async Task<string> ExecuteScriptAsync(string javaScript)
@@ -563,9 +574,7 @@ let title;new MutationObserver(()=>{if(document.readyState!=='loading'&&document
     {
         try
         {
-            var r = await SendAsync("Page.getNavigationHistory").ConfigureAwait(false);
-            var entries = r.GetProperty("entries").EnumerateArray().Select(e => e.Clone()).ToArray();
-            int index = r.GetProperty("currentIndex").GetInt32();
+            var (entries, index) = await GetHistoryAsync().ConfigureAwait(false);
             Post(() => { _history = entries; _historyIndex = index; HistoryChanged?.Invoke(this, this); });
         }
         catch { }

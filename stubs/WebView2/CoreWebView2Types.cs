@@ -218,10 +218,16 @@ public class CoreWebView2Cookie
 public class CoreWebView2CookieManager
 {
     private readonly CoreWebView2 _core;
+    private Task _deleting = Task.CompletedTask;
     internal CoreWebView2CookieManager(CoreWebView2 core) { _core = core; }
 
+    /// <summary>
+    /// chromium may answer a read before a delete sent ahead of it is done; a WebView2 takes the
+    /// calls in their order, so the deletes are awaited first.
+    /// </summary>
     public async Task<List<CoreWebView2Cookie>> GetCookiesAsync(string uri)
     {
+        try { await _deleting.ConfigureAwait(false); } catch { }
         var r = await _core.SendAsync("Network.getCookies", string.IsNullOrEmpty(uri) ? new { } : new { urls = new[] { uri } }).ConfigureAwait(false);
         var list = new List<CoreWebView2Cookie>();
         foreach (var c in r.GetProperty("cookies").EnumerateArray())
@@ -243,9 +249,9 @@ public class CoreWebView2CookieManager
     }
 
     public void DeleteCookie(CoreWebView2Cookie cookie)
-        => _ = _core.SendAsync("Network.deleteCookies", new { name = cookie.Name, domain = cookie.Domain, path = cookie.Path });
+        => _deleting = Task.WhenAll(_deleting, _core.SendAsync("Network.deleteCookies", new { name = cookie.Name, domain = cookie.Domain, path = cookie.Path }));
 
-    public void DeleteAllCookies() => _ = _core.SendAsync("Network.clearBrowserCookies");
+    public void DeleteAllCookies() => _deleting = Task.WhenAll(_deleting, _core.SendAsync("Network.clearBrowserCookies"));
 }
 
 public class CoreWebView2Settings
