@@ -25,7 +25,7 @@ partial class DeveloperWorkspaceForm
         components = new System.ComponentModel.Container();
         tool = new ToolStrip();
         btnCapture = new ToolStripButton("📸 Chụp hiện tại"); btnRefresh = new ToolStripButton("⟳"); btnDelete = new ToolStripButton("Xóa"); btnRename = new ToolStripButton("Đổi tên"); btnExport = new ToolStripButton("Export"); btnImport = new ToolStripButton("Import");
-        btnCompareCurrent = new ToolStripButton("⇄ So với hiện tại"); btnCompareSelected = new ToolStripButton("⇄ So 2 snapshot"); btnCopyUrl = new ToolStripButton("Copy URL"); btnOpenUrl = new ToolStripButton("Mở URL"); txtFilter = new ToolStripTextBox { AutoSize = false, Width = 220, ToolTipText = "Lọc theo tên/URL/title" }; txtFilter.Control.MinimumSize = new Size(txtFilter.Width, 0);
+        btnCompareCurrent = new ToolStripButton("⇄ So với hiện tại"); btnCompareSelected = new ToolStripButton("⇄ So 2 snapshot"); btnCopyUrl = new ToolStripButton("Copy URL"); btnOpenUrl = new ToolStripButton("Mở URL"); txtFilter = new ToolStripTextBox { AutoSize = false, Width = 220, ToolTipText = "Lọc theo tên/URL/title" };
         splitMain = new SplitContainer(); splitPreview = new SplitContainer();
         listSnapshots = new ListView();
         colName = new ColumnHeader { Text = "Tên", Width = 210 }; colTime = new ColumnHeader { Text = "Thời gian", Width = 135 }; colHost = new ColumnHeader { Text = "Host", Width = 180 }; colElements = new ColumnHeader { Text = "Elements", Width = 80 }; colScripts = new ColumnHeader { Text = "Scripts", Width = 70 };

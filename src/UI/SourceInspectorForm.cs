@@ -130,7 +130,7 @@ private System.ComponentModel.IContainer components = null;
 protected override void Dispose(bool disposing){if(disposing){components?.Dispose();}base.Dispose(disposing);}
 private void InitializeComponent(){this.components=new System.ComponentModel.Container();
 this.tool=new ToolStrip();this.btnRefresh=new ToolStripButton("⟳ Làm mới");this.btnCopy=new ToolStripButton("Copy");this.btnOpen=new ToolStripButton("Mở URL");this.btnInspect=new ToolStripButton("DevTools");this.btnExport=new ToolStripButton("Export JSON");this.btnCopySelector=new ToolStripButton("Copy CSS");this.btnCopyXPath=new ToolStripButton("Copy XPath");this.btnHighlight=new ToolStripButton("Highlight");this.btnMutation=new ToolStripButton("⚡ Mutation");this.btnWorkspace=new ToolStripButton("🗂 Workspace");this.btnPreview=new ToolStripButton("Preview resource");
-this.txtFilter=new ToolStripTextBox{AutoSize=false,Width=220,ToolTipText="Lọc outline/resource/audit"};this.txtFilter.Control.MinimumSize=new Size(this.txtFilter.Width,0);
+this.txtFilter=new ToolStripTextBox{AutoSize=false,Width=220,ToolTipText="Lọc outline/resource/audit"};
 this.split=new SplitContainer();this.tabs=new TabControl();this.tabOutline=new TabPage("DOM Outline");this.tabResources=new TabPage("Resources");this.tabAudit=new TabPage("Audit");this.tabHeaders=new TabPage("Page info");
 this.treeOutline=new TreeView{Dock=DockStyle.Fill,HideSelection=false};this.tabOutline.Controls.Add(this.treeOutline);
 this.listResources=new ListView{Dock=DockStyle.Fill,View=View.Details,FullRowSelect=true,HideSelection=false};

@@ -59,12 +59,12 @@ partial class ViewSourceProForm
         btnNextBookmark = new ToolStripButton("🔖▶");
         btnClearBookmarks = new ToolStripButton("X🔖");
         lblFind = new ToolStripLabel("Tìm:");
-        txtFind = new ToolStripTextBox { AutoSize = false, Width = 180 }; txtFind.Control.MinimumSize = new System.Drawing.Size(txtFind.Width, 0);
+        txtFind = new ToolStripTextBox { AutoSize = false, Width = 180 };
         btnFindPrev = new ToolStripButton("◀");
         btnFindNext = new ToolStripButton("▶");
         btnMatchCase = new ToolStripButton("Aa") { CheckOnClick = true, ToolTipText = "Phân biệt hoa/thường" };
         lblGoLine = new ToolStripLabel("Dòng:");
-        txtGoLine = new ToolStripTextBox { AutoSize = false, Width = 58 }; txtGoLine.Control.MinimumSize = new System.Drawing.Size(txtGoLine.Width, 0);
+        txtGoLine = new ToolStripTextBox { AutoSize = false, Width = 58 };
         btnGoLine = new ToolStripButton("Go");
         btnZoomOut = new ToolStripButton("A−");
         btnZoomIn = new ToolStripButton("A+");
