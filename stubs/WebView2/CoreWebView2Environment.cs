@@ -95,6 +95,18 @@ public class CoreWebView2Environment
     public CoreWebView2ContextMenuItem CreateContextMenuItem(string label, Stream? iconStream, CoreWebView2ContextMenuItemKind kind)
         => new(label, kind);
 
+    /// <summary>
+    /// chromium names the kinds "browser", "renderer", "GPU", "utility"; any other counts as a utility.
+    /// </summary>
     public IReadOnlyList<CoreWebView2ProcessInfo> GetProcessInfos()
-        => new[] { new CoreWebView2ProcessInfo(Connection.ProcessId, CoreWebView2ProcessKind.Browser) };
+    {
+        var r = Connection.SendAsync("SystemInfo.getProcessInfo").GetAwaiter().GetResult();
+        return r.GetProperty("processInfo").EnumerateArray().Select(p => new CoreWebView2ProcessInfo(p.GetProperty("id").GetInt32(), p.GetProperty("type").GetString() switch
+        {
+            "browser" => CoreWebView2ProcessKind.Browser,
+            "renderer" => CoreWebView2ProcessKind.Renderer,
+            "GPU" => CoreWebView2ProcessKind.Gpu,
+            _ => CoreWebView2ProcessKind.Utility,
+        })).ToArray();
+    }
 }

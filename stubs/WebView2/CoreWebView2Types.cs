@@ -16,7 +16,7 @@ public enum CoreWebView2ContextMenuItemKind { Command, CheckBox, Radio, Separato
 public enum CoreWebView2ContextMenuTargetKind { Page, Image, SelectedText, Audio, Video }
 public enum CoreWebView2CapturePreviewImageFormat { Png, Jpeg }
 public enum CoreWebView2ProcessFailedKind { BrowserProcessExited, RenderProcessExited, RenderProcessUnresponsive }
-public enum CoreWebView2ProcessKind { Browser, Renderer }
+public enum CoreWebView2ProcessKind { Browser, Renderer, Utility, Gpu }
 public enum CoreWebView2WebErrorStatus { Unknown, CertificateCommonNameIsIncorrect, ConnectionAborted, ConnectionReset, Disconnected, CannotConnect, HostNameNotResolved, OperationCanceled, Timeout, ServerUnreachable, ConnectionRefused }
 
 public class CoreWebView2HttpHeaders
