@@ -297,9 +297,16 @@ let title;new MutationObserver(()=>{if(document.readyState!=='loading'&&document
         string guid = p.GetProperty("guid").GetString()!;
         string name = p.GetProperty("suggestedFilename").GetString() ?? guid;
         string folder = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile), "Downloads");
-        var op = new CoreWebView2DownloadOperation(this, guid, p.GetProperty("url").GetString() ?? "", Path.Combine(folder, name), Path.Combine(Environment.DownloadFolder, guid));
+        // The suggested path, as chromium's, does not name a file that is already there.
+        string path = Path.Combine(folder, name);
+        for (int i = 1; File.Exists(path); i++) path = Path.Combine(folder, $"{Path.GetFileNameWithoutExtension(name)} ({i}){Path.GetExtension(name)}");
+        var op = new CoreWebView2DownloadOperation(this, guid, p.GetProperty("url").GetString() ?? "", path, Path.Combine(Environment.DownloadFolder, guid));
+        // As in WebView2, a navigation that turns into a download ends, unsuccessful, before the
+        // download starts; the page stays.
+        bool navigation = p.TryGetProperty("frameId", out var frame) && frame.GetString() == TargetId && Interlocked.Exchange(ref _documentRequestId, null) != null;
         Post(() =>
         {
+            if (navigation) NavigationCompleted?.Invoke(this, new CoreWebView2NavigationCompletedEventArgs(false, CoreWebView2WebErrorStatus.ConnectionAborted, 0));
             var args = new CoreWebView2DownloadStartingEventArgs(op);
             DownloadStarting?.Invoke(this, args);
             op.ResultFilePath = args.ResultFilePath;
@@ -328,10 +335,12 @@ let title;new MutationObserver(()=>{if(document.readyState!=='loading'&&document
                 OnResponseReceived(p);
                 break;
             case "Network.loadingFailed":
-                if (p.GetProperty("requestId").GetString() == _documentRequestId && !(p.TryGetProperty("canceled", out var c) && c.GetBoolean()))
+                if (p.GetProperty("requestId").GetString() == _documentRequestId)
                 {
-                    _skipNextLoad = true;
-                    var status = MapError(p.GetProperty("errorText").GetString() ?? "");
+                    // A stopped load ends with no error page, so there is no load event to skip.
+                    bool canceled = p.TryGetProperty("canceled", out var c) && c.GetBoolean();
+                    _skipNextLoad = !canceled;
+                    var status = canceled ? CoreWebView2WebErrorStatus.OperationCanceled : MapError(p.GetProperty("errorText").GetString() ?? "");
                     Post(() => NavigationCompleted?.Invoke(this, new CoreWebView2NavigationCompletedEventArgs(false, status, 0)));
                 }
                 break;
@@ -350,6 +359,7 @@ let title;new MutationObserver(()=>{if(document.readyState!=='loading'&&document
                 _ = RefreshHistoryAsync();
                 break;
             case "Page.loadEventFired":
+                _documentRequestId = null;
                 if (_skipNextLoad) { _skipNextLoad = false; _ = RefreshHistoryAsync(); break; }
                 _ = OnLoadedAsync(_documentStatus);
                 break;
@@ -473,7 +483,9 @@ let title;new MutationObserver(()=>{if(document.readyState!=='loading'&&document
         var headers = new CoreWebView2HttpHeaders(req.GetProperty("headers"));
         var request = new CoreWebView2WebResourceRequest(url, req.GetProperty("method").GetString()!, headers);
         var context = MapContext(p.GetProperty("resourceType").GetString());
-        bool mainDocument = context == CoreWebView2WebResourceContext.Document && p.GetProperty("frameId").GetString() == TargetId;
+        // A link with a download attribute fetches a document with no navigation, and so with no
+        // request in the Network domain.
+        bool mainDocument = context == CoreWebView2WebResourceContext.Document && p.GetProperty("frameId").GetString() == TargetId && p.TryGetProperty("networkId", out _);
         Post(() =>
         {
             try
@@ -484,6 +496,7 @@ let title;new MutationObserver(()=>{if(document.readyState!=='loading'&&document
                     NavigationStarting?.Invoke(this, nav);
                     if (nav.Cancel)
                     {
+                        _documentRequestId = null;
                         _ = SendAsync("Fetch.failRequest", new { requestId = id, errorReason = "Aborted" });
                         NavigationCompleted?.Invoke(this, new CoreWebView2NavigationCompletedEventArgs(false, CoreWebView2WebErrorStatus.OperationCanceled, 0));
                         return;
