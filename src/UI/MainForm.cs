@@ -225,7 +225,11 @@ public partial class MainForm : Form
             if (SettingsManager.Current.BrandLogoDoubleClickOpensAbout)
                 new AboutForm().Show(this);
         };
-        brandName.Click += (_, e) => { if (e is not MouseEventArgs { Button: not MouseButtons.Left }) CreateTabAsync(null, _isIncognitoWindow, true); };
+        brandName.Click += (_, e) =>
+        {
+            if (e is MouseEventArgs { Button: not MouseButtons.Left }) return;
+            CreateTabAsync(null, _isIncognitoWindow, true);
+        };
 
         btnCommandCenter.Click += (_, _) => OpenCommandCenter();
         btnWorkspaces.Click += (_, _) => new WorkspacesForm(this).Show(this);

@@ -162,9 +162,9 @@ let title;new MutationObserver(()=>{if(document.readyState!=='loading'&&document
     private async Task<(JsonElement[] entries, int index)> GetHistoryAsync()
     {
         var r = await SendAsync("Page.getNavigationHistory").ConfigureAwait(false);
-        var entries = r.GetProperty("entries").EnumerateArray().Select(e => e.Clone()).ToArray();
-        int skip = entries.Length > 0 && entries[0].GetProperty("url").GetString() == "about:blank" ? 1 : 0;
-        return (entries.Skip(skip).ToArray(), r.GetProperty("currentIndex").GetInt32() - skip);
+        var entries = r.GetProperty("entries");
+        int skip = entries.GetArrayLength() > 0 && entries[0].GetProperty("url").GetString() == "about:blank" ? 1 : 0;
+        return (entries.EnumerateArray().Skip(skip).Select(e => e.Clone()).ToArray(), r.GetProperty("currentIndex").GetInt32() - skip);
     }
 
     public async Task<string> ExecuteScriptAsync(string javaScript)
