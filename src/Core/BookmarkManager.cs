@@ -16,6 +16,7 @@ public static class BookmarkManager
     private static readonly JsonSerializerOptions JsonOptions = new() { WriteIndented = true };
 
     private static readonly object Lock = new();
+    private static bool _loadFailed;
     /// <summary>
     /// Loads during static initialisation, so the first touch of this class reads the file.
     /// </summary>
@@ -187,13 +188,14 @@ public static class BookmarkManager
 
     private static List<BookmarkEntry> Load()
     {
+        _loadFailed = false;
         try
         {
             if (File.Exists(AppPaths.BookmarksFile))
             {
                 string json = File.ReadAllText(AppPaths.BookmarksFile);
                 // Reads the file fresh each time; an unreadable or invalid file falls back to an
-                // empty list, and the next save overwrites it.
+                // empty list, and the next save copies it aside before overwriting it.
                 var result = JsonSerializer.Deserialize<List<BookmarkEntry>>(json);
                 if (result is not null)
                 {
@@ -203,6 +205,7 @@ public static class BookmarkManager
         }
         catch
         {
+            _loadFailed = true;
         }
 
         return new List<BookmarkEntry>();
@@ -214,6 +217,11 @@ public static class BookmarkManager
         {
             // Write errors are swallowed, so the in-memory list can drift from the file without
             // notice.
+            if (_loadFailed && File.Exists(AppPaths.BookmarksFile))
+            {
+                File.Copy(AppPaths.BookmarksFile, AppPaths.BookmarksFile + ".corrupt", true);
+            }
+            _loadFailed = false;
             string json = JsonSerializer.Serialize(_entries, JsonOptions);
             File.WriteAllText(AppPaths.BookmarksFile, json);
         }
