@@ -260,7 +260,7 @@ window.browserPro.capabilities={{tabs:__bpTabs,scripting:__bpScripting,commands:
         {
             lock (Sync)
             {
-                var all = GetAll(id);
+                var all = System.IO.File.Exists(PathFor(id)) ? System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, System.Text.Json.JsonElement>>(System.IO.File.ReadAllText(PathFor(id))) ?? new() : new();
                 all[key] = value.Clone();
                 System.IO.Directory.CreateDirectory(AppPaths.ExtensionStorageRoot);
                 string path = PathFor(id);
