@@ -76,7 +76,8 @@ public static class ExtensionManager
     public static InstalledExtension InstallFromZip(string zipPath)
     {
         if (!File.Exists(zipPath)) throw new FileNotFoundException(zipPath);
-        var temp = Path.Combine(Path.GetTempPath(), "BrowserProExt_" + Guid.NewGuid().ToString("N"));
+        var temp = Path.Combine(Path.GetTempPath(), "BrowserProExt_" + Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(Path.GetFullPath(zipPath).ToLowerInvariant()))).ToLowerInvariant()[..16]);
+        if (Directory.Exists(temp)) Directory.Delete(temp, true);
         Directory.CreateDirectory(temp);
         try
         {
