@@ -12,6 +12,8 @@ public static class SessionManager
 
     public static string BackupFolder => Path.Combine(AppPaths.RootFolder, "SessionBackups");
 
+    private static bool _namedSessionsLoadFailed;
+
     public static void SaveSession(IEnumerable<SessionTabState> openTabs)
     {
         try
@@ -208,6 +210,7 @@ public static class SessionManager
 
     public static List<NamedSession> LoadNamedSessions()
     {
+        _namedSessionsLoadFailed = false;
         try
         {
             if (File.Exists(AppPaths.NamedSessionsFile))
@@ -217,7 +220,7 @@ public static class SessionManager
                 if (list != null) return list;
             }
         }
-        catch { }
+        catch { _namedSessionsLoadFailed = true; }
         return new List<NamedSession>();
     }
 
@@ -232,6 +235,11 @@ public static class SessionManager
     {
         try
         {
+            // A list built from a failed read would overwrite the stored sets, so the unreadable
+            // file is copied aside first.
+            if (_namedSessionsLoadFailed && File.Exists(AppPaths.NamedSessionsFile))
+                File.Copy(AppPaths.NamedSessionsFile, AppPaths.NamedSessionsFile + ".corrupt", true);
+            _namedSessionsLoadFailed = false;
             var json = JsonSerializer.Serialize(sessions, JsonOptions);
             File.WriteAllText(AppPaths.NamedSessionsFile, json);
         }
