@@ -110,9 +110,10 @@ CREATE INDEX IF NOT EXISTS IX_WebItems_NameUrl ON WebItems(DisplayName, Url);
             // Checked before anything is touched, so a missing file leaves the current database as
             // it was.
             if (!File.Exists(file)) throw new FileNotFoundException(file);
+            byte[] restored = File.ReadAllBytes(file);
             BackupBeforeMutation();
             SqliteConnection.ClearAllPools();
-            File.Copy(file, AppPaths.WebsiteDirectoryDbFile, true);
+            File.WriteAllBytes(AppPaths.WebsiteDirectoryDbFile, restored);
             _initialized = false;
             Initialize();
         }
