@@ -237,6 +237,8 @@ public class BrowserTabControl : TabControl
 
         if (isAddTab)
         {
+            _closeButtonRects.Remove(e.Index);
+            _speakerRects.Remove(e.Index);
             TextRenderer.DrawText(
                 e.Graphics,
                 "+",
@@ -275,6 +277,7 @@ public class BrowserTabControl : TabControl
         if (isPinned)
         {
             // pinned tab: only favicon (taken above). No mute, no close.
+            _closeButtonRects.Remove(e.Index);
             return;
         }
 
