@@ -1,3 +1,4 @@
+using System.Text.Encodings.Web;
 using System.Text.Json;
 using BrowserPro.Core;
 using BrowserPro.Models;
@@ -182,7 +183,7 @@ public class DebugLabForm : Form
             using var document = JsonDocument.Parse(raw);
             if (document.RootElement.ValueKind == JsonValueKind.String)
                 return document.RootElement.GetString() ?? "";
-            return JsonSerializer.Serialize(document.RootElement, new JsonSerializerOptions { WriteIndented = true });
+            return JsonSerializer.Serialize(document.RootElement, new JsonSerializerOptions { WriteIndented = true, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping });
         }
         catch
         {
