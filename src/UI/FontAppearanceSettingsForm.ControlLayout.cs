@@ -67,7 +67,7 @@ public partial class FontAppearanceSettingsForm
         numToolbarHeight = new NumericUpDown { Minimum = 36, Maximum = 64, Value = 44, Width = 100 }; numButtonSize = new NumericUpDown { Minimum = 28, Maximum = 52, Value = 34, Width = 100 };
         chkRounded = Ck("Bo góc giao diện"); chkSoftBorders = Ck("Viền mềm"); chkShadow = Ck("Bóng toolbar nhẹ"); chkAccentLine = Ck("Accent line trên tab active"); chkMica = Ck("Bề mặt kiểu Mica"); chkAnimate = Ck("Chuyển trạng thái mềm"); chkSeparators = Ck("Hiện separator toolbar"); chkSmoothing = Ck("Ưu tiên font smoothing");
         AddRow(ll, 0, "Mật độ giao diện", cboDensity); AddRow(ll, 1, "Chiều cao toolbar", numToolbarHeight); AddRow(ll, 2, "Kích thước nút toolbar", numButtonSize);
-        var checks = new[] { chkRounded, chkSoftBorders, chkShadow, chkAccentLine, chkMica, chkAnimate, chkSeparators }; for (int i = 0; i < checks.Length; i++) ll.Controls.Add(checks[i], 1, i + 3); tabLayout.Controls.Add(ll);
+        var checks = new[] { chkRounded, chkSoftBorders, chkShadow, chkAccentLine, chkMica, chkAnimate, chkSeparators, chkSmoothing }; for (int i = 0; i < checks.Length; i++) ll.Controls.Add(checks[i], 1, i + 3); tabLayout.Controls.Add(ll);
 
         // Preview tab
         previewSurface = new Panel { Dock = DockStyle.Fill, Padding = new Padding(28) }; previewToolbar = new Panel { Dock = DockStyle.Top, Height = 54, Padding = new Padding(12) };
