@@ -53,9 +53,9 @@ namespace BrowserPro.UI
         }
 
         /// <summary>
-        /// The reopen item opens a new blank tab in this window and keeps its incognito state.
+        /// The reopen item restores the most recently closed tab.
         /// </summary>
-        private void ReopenItem_Click(object? sender, EventArgs e) => CreateTabAsync(null, _isIncognitoWindow, true);
+        private void ReopenItem_Click(object? sender, EventArgs e) => ReopenClosedTab();
         private void RecentlyClosedReopenItem_Click(object? sender, EventArgs e) => ReopenClosedTab();
         private void ContextMenu_Opening(ToolStripMenuItem reopenItem, ToolStripMenuItem recentlyClosedMenu)
         {
