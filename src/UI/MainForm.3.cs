@@ -147,10 +147,27 @@ public partial class MainForm : Form
         PrivacyStatsManager.Flush();
         try
         {
-            // Deleting the private profile can fail while WebView2 processes still hold files;
-            // that failure is ignored.
-            if (_incognitoDataFolder != null && Directory.Exists(_incognitoDataFolder))
-                Directory.Delete(_incognitoDataFolder, recursive: true);
+            // The private profile stays locked while its WebView2 controls are open, so they are
+            // closed first and the folder is deleted again once the browser process exits.
+            if (_incognitoDataFolder != null)
+            {
+                var folder = _incognitoDataFolder;
+                if (_incognitoEnvTask is { Status: TaskStatus.RanToCompletion })
+                    _incognitoEnvTask.Result.BrowserProcessExited += (_, _) => DeleteFolderQuietly(folder);
+                foreach (var tab in _tabs.Where(t => t.IsIncognito))
+                    if (!tab.WebView.IsDisposed) tab.WebView.Dispose();
+                DeleteFolderQuietly(folder);
+            }
+        }
+        catch { }
+    }
+
+    private static void DeleteFolderQuietly(string folder)
+    {
+        try
+        {
+            if (Directory.Exists(folder))
+                Directory.Delete(folder, recursive: true);
         }
         catch { }
     }

@@ -17,17 +17,21 @@ internal sealed class CdpConnection
     private readonly ConcurrentDictionary<int, TaskCompletionSource<JsonElement>> _pending = new();
     private int _nextId;
     private volatile bool _closing;
+    private readonly Thread _reader;
 
     /// <summary>Events as (method, params, sessionId); raised on the reader thread.</summary>
     public event Action<string, JsonElement, string?>? EventReceived;
+    /// <summary>Raised on the reader thread once chromium has ended, after a failure or a Close.</summary>
     public event Action? Exited;
+    public bool Closing => _closing;
     public int ProcessId => _process.Id;
 
     private CdpConnection(Process process)
     {
         _process = process;
         _input = process.StandardInput.BaseStream;
-        new Thread(ReadLoop) { IsBackground = true, Name = "cdp-reader" }.Start();
+        _reader = new Thread(ReadLoop) { IsBackground = true, Name = "cdp-reader" };
+        _reader.Start();
         AppDomain.CurrentDomain.ProcessExit += (_, _) => Close();
     }
 
@@ -115,7 +119,7 @@ internal sealed class CdpConnection
         catch { }
         foreach (var p in _pending) p.Value.TrySetException(new InvalidOperationException("chromium đã đóng."));
         _pending.Clear();
-        if (!_closing) Exited?.Invoke();
+        Exited?.Invoke();
     }
 
     private void Dispatch(byte[] data)
@@ -143,5 +147,6 @@ internal sealed class CdpConnection
         try { SendAsync("Browser.close").Wait(2000); } catch { }
         _closing = true;
         try { if (!_process.HasExited) _process.Kill(); } catch { }
+        _reader.Join(3000);
     }
 }

@@ -16,6 +16,7 @@ public class CoreWebView2Environment
     internal readonly List<CoreWebView2> Views = new();
     public string UserDataFolder { get; }
     public string BrowserVersionString { get; private set; } = "";
+    public event EventHandler<object>? BrowserProcessExited;
 
     private CoreWebView2Environment(CdpConnection connection, string userDataFolder)
     {
@@ -24,7 +25,12 @@ public class CoreWebView2Environment
         DownloadFolder = Path.Combine(userDataFolder, "PendingDownloads");
         Directory.CreateDirectory(DownloadFolder);
         connection.EventReceived += OnEvent;
-        connection.Exited += () => { _exited = true; foreach (var v in ViewsSnapshot()) v.OnProcessExited(); };
+        connection.Exited += () =>
+        {
+            _exited = true;
+            if (!connection.Closing) foreach (var v in ViewsSnapshot()) v.OnProcessExited();
+            BrowserProcessExited?.Invoke(this, this);
+        };
     }
 
     private static readonly Dictionary<string, Task<CoreWebView2Environment>> Running = new();
