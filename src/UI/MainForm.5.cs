@@ -85,10 +85,10 @@ public partial class MainForm
         var movingPage = tabControl.TabPages[fromIndex];
         bool wasSelected = tabControl.SelectedTab == movingPage;
         tabControl.TabPages.RemoveAt(fromIndex);
-        // Removing the page first shifts every later index down by one, so a rightward move has to
-        // insert one slot earlier. For example, moving from 1 to 4 removes index 1 and then
-        // inserts at 3.
-        int insertAt = toIndex > fromIndex ? toIndex - 1 : toIndex;
+        // Removing the page first shifts every later index down by one, so inserting at toIndex
+        // places the page just after the drop target on a rightward move. For example, moving
+        // from 1 to 4 removes index 1 and then inserts at 4.
+        int insertAt = toIndex;
         // The clamp keeps the insert position within 0..Count of the shortened collection.
         insertAt = Math.Clamp(insertAt, 0, tabControl.TabPages.Count);
         tabControl.TabPages.Insert(insertAt, movingPage);
