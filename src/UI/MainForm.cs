@@ -295,7 +295,9 @@ public partial class MainForm : Form
         {
             // The old logo is disposed before it is replaced so that its GDI handle is released. A
             // failure while loading is swallowed and leaves the logo blank.
-            brandLogo.Image?.Dispose();
+            var oldLogo = brandLogo.Image;
+            brandLogo.Image = null;
+            oldLogo?.Dispose();
             brandLogo.Image = BrandingService.GetLogoBitmap(SettingsManager.Current.BrandLogoSize);
         }
         catch { }
