@@ -245,8 +245,11 @@ public class ProductivityHubForm : Form
         // The selection must be read before RefreshTabs clears the list, or nothing is left to
         // restore. Without preserveSelection the selection is dropped on purpose.
         var restore = preserveSelection ? GetFirstSelectedIndex() : null;
+        var restoreAll = preserveSelection ? GetSelectedIndices() : new List<int>();
         RefreshPageInfo();
         RefreshTabs(restore);
+        foreach (ListViewItem item in lvTabs.Items)
+            if (item.Tag is int i && restoreAll.Contains(i)) item.Selected = true;
     }
 
     private void RefreshPageInfo()
@@ -323,8 +326,8 @@ public class ProductivityHubForm : Form
                 item.SubItems.Add(string.Join(" ", flags));
                 item.ToolTipText = tab.Url;
                 lvTabs.Items.Add(item);
-                // Only the one tab whose index matches is reselected, so a timer tick keeps just
-                // the first selected row of a multi-selection. A tab removed by the filter stays
+                // Only the one tab whose index matches is reselected here; RefreshAll restores the
+                // rest of a multi-selection. A tab removed by the filter stays
                 // unselected.
                 if (restoreIndex == tab.Index) item.Selected = true;
             }
