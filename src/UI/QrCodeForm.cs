@@ -58,7 +58,8 @@ public class QrCodeForm : Form {
             // that would throw.
             if (IsDisposed) return;
             using var stream = new MemoryStream(_pngBytes);
-            _picture.Image = new System.Drawing.Bitmap(stream);
+            using var decoded = new System.Drawing.Bitmap(stream);
+            _picture.Image = new System.Drawing.Bitmap(decoded);
             _statusLabel.Text = "Quét bằng camera điện thoại để mở trang này.";
         } catch (Exception ex) {
             if (!IsDisposed) _statusLabel.Text = "Không tạo được mã QR (cần kết nối mạng): " + ex.Message;
