@@ -110,7 +110,7 @@ private void InitializeComponent()
         lblScore=new Label(){Text="--/100",Left=760,Top=8,AutoSize=true,Font=new Font("Segoe UI",22,FontStyle.Bold)};
         lblStats=new Label(){Text="Keyword 0 • Words 0 • Density 0%",Left=16,Top=62,AutoSize=true,Font=new Font("Segoe UI Semibold",10)};
         top.Controls.AddRange(new Control[]{txtKeyword,btnAnalyze,btnHighlight,btnCopy,btnExport,lblScore,lblStats});
-        var split=new SplitContainer(){Dock=DockStyle.Fill,Orientation=Orientation.Horizontal,SplitterDistance=800,Panel1MinSize=500,Panel2MinSize=220};
+        var split=new SplitContainer(){Dock=DockStyle.Fill,Orientation=Orientation.Vertical,Width=1150,SplitterDistance=800,Panel1MinSize=500,Panel2MinSize=220};
         grid=new DataGridView(){Dock=DockStyle.Fill,ReadOnly=true,AllowUserToAddRows=false,RowHeadersVisible=false,AutoSizeColumnsMode=DataGridViewAutoSizeColumnsMode.Fill};
         foreach(var c in new[]{"Status","Khu vực","Điểm","Chi tiết","Khuyến nghị"})grid.Columns.Add(c,c); grid.Columns[4].FillWeight=170;
         gridTerms=new DataGridView(){Dock=DockStyle.Fill,ReadOnly=true,AllowUserToAddRows=false,RowHeadersVisible=false,AutoSizeColumnsMode=DataGridViewAutoSizeColumnsMode.Fill};
