@@ -160,7 +160,7 @@ public class ShortUrlSettingsForm : Form
             // non-blank id or it silently drops out of selection-based actions.
             grid.Rows[index].Tag = item.Id;
             if (!item.Enabled) grid.Rows[index].DefaultCellStyle.ForeColor = SystemColors.GrayText;
-            if (selected.Contains(item.Id)) grid.Rows[index].Selected = true;
+            grid.Rows[index].Selected = selected.Contains(item.Id);
         }
         UpdateSelectionStatus();
     }
