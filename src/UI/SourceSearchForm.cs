@@ -93,9 +93,19 @@ namespace BrowserPro.UI
                     // so later sources are still iterated but add nothing once the cap is reached.
                     if (matches >= 5000) break;
 
-                    bool hit = regex != null
-                        ? regex.IsMatch(lines[i])
-                        : lines[i].Contains(query, cmp);
+                    bool hit;
+                    try
+                    {
+                        hit = regex != null
+                            ? regex.IsMatch(lines[i])
+                            : lines[i].Contains(query, cmp);
+                    }
+                    catch (RegexMatchTimeoutException ex)
+                    {
+                        results.EndUpdate();
+                        lblStatus.Text = "Regex lỗi: " + ex.Message;
+                        return;
+                    }
                     if (!hit) continue;
 
                     string preview = lines[i].Trim();
