@@ -104,7 +104,7 @@ public partial class DeveloperWorkspaceForm : Form
             {
                 Name = (root.GetProperty("title").GetString() ?? "Snapshot").Trim(), Url = root.GetProperty("url").GetString() ?? "", Title = root.GetProperty("title").GetString() ?? "",
                 Dom = root.GetProperty("dom").GetString() ?? "", Head = root.GetProperty("head").GetString() ?? "", InlineJavaScript = root.GetProperty("js").GetString() ?? "", InlineCss = root.GetProperty("css").GetString() ?? "",
-                MetaJson = JsonSerializer.Serialize(root.GetProperty("meta"), new JsonSerializerOptions { WriteIndented = true }),
+                MetaJson = JsonSerializer.Serialize(root.GetProperty("meta"), new JsonSerializerOptions { WriteIndented = true, Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping }),
                 ElementCount = root.GetProperty("elements").GetInt32(), ScriptCount = root.GetProperty("scripts").GetInt32(), StyleCount = root.GetProperty("styles").GetInt32(), ImageCount = root.GetProperty("images").GetInt32(), LinkCount = root.GetProperty("links").GetInt32()
             };
             // The title is trimmed above, so a page with a blank or whitespace title ends up here

@@ -287,7 +287,7 @@ public partial class ViewSourceProForm : Form
             using var doc = System.Text.Json.JsonDocument.Parse(raw);
             return System.Text.Json.JsonSerializer.Serialize(
                 doc.RootElement,
-                new System.Text.Json.JsonSerializerOptions { WriteIndented = true });
+                new System.Text.Json.JsonSerializerOptions { WriteIndented = true, Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping });
         }
         catch { return raw; }
     }
