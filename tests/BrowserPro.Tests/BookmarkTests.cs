@@ -19,4 +19,14 @@ public class BookmarkTests
         var entry = Assert.Single(BookmarkManager.Entries, e => e.Url == "https://example.com/a?x=1&y=2");
         Assert.Equal("A \"quoted\" & title", entry.Title);
     }
+
+    [Fact]
+    public void AnUnreadableBookmarkFileIsKeptAsideBeforeTheNextSave()
+    {
+        File.WriteAllText(AppPaths.BookmarksFile, "[ hỏng");
+        BookmarkManager.ReloadFromDisk();
+        BookmarkManager.Add("https://example.com/new", "Mới");
+        Assert.Equal("[ hỏng", File.ReadAllText(AppPaths.BookmarksFile + ".corrupt"));
+        Assert.Single(BookmarkManager.Entries, e => e.Url == "https://example.com/new");
+    }
 }

@@ -92,6 +92,22 @@ public class DataTests
     }
 
     [Fact]
+    public void TheOldestOfTwentyWebsiteDirectoryBackupsIsRestored()
+    {
+        WebsiteDirectoryRepository.SaveGroup(new WebsiteDirectoryGroup { Name = "Đã sao lưu" });
+        string oldest = WebsiteDirectoryRepository.CreateBackup();
+        File.SetLastWriteTimeUtc(oldest, DateTime.UtcNow.AddDays(-1));
+        WebsiteDirectoryRepository.SaveGroup(new WebsiteDirectoryGroup { Name = "Sau sao lưu" });
+        for (int i = Directory.GetFiles(AppPaths.WebsiteDirectoryBackupRoot, "*.db").Length; i < 20; i++)
+            File.Copy(AppPaths.WebsiteDirectoryDbFile, Path.Combine(AppPaths.WebsiteDirectoryBackupRoot, $"them-{i}.db"));
+
+        WebsiteDirectoryRepository.RestoreBackup(oldest);
+        var names = WebsiteDirectoryRepository.GetGroups(true).Select(g => g.Name).ToList();
+        Assert.Contains("Đã sao lưu", names);
+        Assert.DoesNotContain("Sau sao lưu", names);
+    }
+
+    [Fact]
     public void SourceDiffMarksAddedAndRemovedLines()
     {
         var diff = SourceDiff.Compare("<html>\n<p>cũ</p>\n</html>", "<html>\n<p>mới</p>\n<br>\n</html>");

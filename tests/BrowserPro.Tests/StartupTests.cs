@@ -29,6 +29,15 @@ public class StartupTests
     }
 
     [Fact]
+    public void AnUnreadableNamedSessionsFileIsKeptAsideBeforeTheNextSave()
+    {
+        File.WriteAllText(AppPaths.NamedSessionsFile, "[ hỏng");
+        SessionManager.SaveNamed("Tối", new[] { new SessionTabState { Url = "https://c.example/" } });
+        Assert.Equal("[ hỏng", File.ReadAllText(AppPaths.NamedSessionsFile + ".corrupt"));
+        Assert.NotNull(SessionManager.FindNamed("Tối"));
+    }
+
+    [Fact]
     public void QuickLaunchSeedsTheBrowserAliasAndCountsUses()
     {
         var brarovo = QuickLaunchRepository.Find("BRAROVO");
