@@ -4,7 +4,7 @@ using Microsoft.Web.WebView2.Core;
 namespace BrowserPro.UI;
 
 /// <summary>
-/// STEP 44 — DOM Mutation / Live DOM Monitor.
+/// DOM Mutation / Live DOM Monitor.
 /// Theo dõi thay đổi DOM thật sau khi JS/React/Vue cập nhật giao diện.
 /// </summary>
 public partial class DomMutationMonitorForm : Form
