@@ -108,6 +108,21 @@ public class DataTests
     }
 
     [Fact]
+    public void AZipWithoutAnIdInstalledTwiceUpdatesOneExtension()
+    {
+        string folder = Path.Combine(TestEnvironment.Root, "zip-ext");
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "manifest.json"), "{\"manifest_version\":3,\"name\":\"Gói zip\",\"version\":\"1.0\"}");
+        string zip = Path.Combine(TestEnvironment.Root, "zip-ext.zip");
+        System.IO.Compression.ZipFile.CreateFromDirectory(folder, zip);
+
+        var first = ExtensionManager.InstallFromZip(zip);
+        Assert.Equal(first.Id, ExtensionManager.InstallFromZip(zip).Id);
+        Assert.Single(ExtensionManager.GetInstalled(), e => e.Manifest.Name == "Gói zip");
+        ExtensionManager.Uninstall(first.Id);
+    }
+
+    [Fact]
     public void SourceDiffMarksAddedAndRemovedLines()
     {
         var diff = SourceDiff.Compare("<html>\n<p>cũ</p>\n</html>", "<html>\n<p>mới</p>\n<br>\n</html>");
