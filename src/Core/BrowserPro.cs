@@ -241,13 +241,19 @@ window.browserPro.capabilities={{tabs:__bpTabs,scripting:__bpScripting,commands:
         {
             lock (Sync)
             {
-                try
-                {
-                    if (!System.IO.File.Exists(PathFor(id))) return new();
-                    return System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, System.Text.Json.JsonElement>>(System.IO.File.ReadAllText(PathFor(id))) ?? new();
-                }
+                try { return Read(id); }
                 catch { return new(); }
             }
+        }
+
+        /// <summary>
+        /// Throws on a file that cannot be read, so a write never replaces stored values it could
+        /// not see.
+        /// </summary>
+        private static Dictionary<string, System.Text.Json.JsonElement> Read(string id)
+        {
+            if (!System.IO.File.Exists(PathFor(id))) return new();
+            return System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, System.Text.Json.JsonElement>>(System.IO.File.ReadAllText(PathFor(id))) ?? new();
         }
 
         public static System.Text.Json.JsonElement? Get(string id, string key)
@@ -260,7 +266,7 @@ window.browserPro.capabilities={{tabs:__bpTabs,scripting:__bpScripting,commands:
         {
             lock (Sync)
             {
-                var all = System.IO.File.Exists(PathFor(id)) ? System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, System.Text.Json.JsonElement>>(System.IO.File.ReadAllText(PathFor(id))) ?? new() : new();
+                var all = Read(id);
                 all[key] = value.Clone();
                 System.IO.Directory.CreateDirectory(AppPaths.ExtensionStorageRoot);
                 string path = PathFor(id);
