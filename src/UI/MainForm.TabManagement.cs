@@ -88,9 +88,8 @@ public partial class MainForm
         // Removing the page first shifts every later index down by one, so inserting at toIndex
         // places the page just after the drop target on a rightward move. For example, moving
         // from 1 to 4 removes index 1 and then inserts at 4.
-        int insertAt = toIndex;
         // The clamp keeps the insert position within 0..Count of the shortened collection.
-        insertAt = Math.Clamp(insertAt, 0, tabControl.TabPages.Count);
+        int insertAt = Math.Clamp(toIndex, 0, tabControl.TabPages.Count);
         tabControl.TabPages.Insert(insertAt, movingPage);
         if (wasSelected) tabControl.SelectedTab = movingPage;
         tabControl.Invalidate();
