@@ -178,7 +178,7 @@ window.browserPro.capabilities={{tabs:__bpTabs,scripting:__bpScripting,commands:
                 if (!root.TryGetProperty("bpExt", out var flag) || !flag.GetBoolean()) return;
                 string extId = root.GetProperty("ext").GetString() ?? "";
                 var ext = ExtensionManager.Find(extId);
-                if (ext == null || !ext.Enabled) return;
+                if (ext == null || !ext.Enabled || !IsExtensionSource(ext, e.Source)) return;
                 ExtensionHealthManager.RecordMessage(extId);
                 string op = root.GetProperty("op").GetString() ?? "";
                 var current = ExtensionManager.Find(extId);
@@ -215,6 +215,16 @@ window.browserPro.capabilities={{tabs:__bpTabs,scripting:__bpScripting,commands:
                     ExtensionContextMenuRegistry.RemoveAll(extId);
             }
             catch (Exception ex) { try { ExtensionHealthManager.RecordError("runtime", ex.Message); } catch { } }
+        }
+
+        /// <summary>
+        /// A message speaks for an extension only from a page its content scripts run on, or from a
+        /// file inside its folder such as its popup.
+        /// </summary>
+        private static bool IsExtensionSource(Models.InstalledExtension ext, string source)
+        {
+            if (Uri.TryCreate(source, UriKind.Absolute, out var uri) && uri.IsFile) return SafeFile(ext.Folder, uri.LocalPath) != null;
+            return ext.Manifest.ContentScripts.Any(s => s.Matches.Any(p => ExtensionMatchPattern.IsMatch(source, p)) && !s.ExcludeMatches.Any(p => ExtensionMatchPattern.IsMatch(source, p)));
         }
 
         private static string? SafeFile(string root, string relative)

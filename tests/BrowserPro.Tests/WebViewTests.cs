@@ -63,18 +63,21 @@ public class WebViewTests
         using var server = new PageServer().Add("/", "<!doctype html><title>Ext</title><body><p id=p>gốc</p></body>");
         string folder = Path.Combine(TestEnvironment.Root, "ext-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
-        File.WriteAllText(Path.Combine(folder, "manifest.json"), "{\"manifest_version\":3,\"name\":\"Thử nội dung\",\"version\":\"1.0\",\"permissions\":[\"storage\"],\"content_scripts\":[{\"matches\":[\"http://127.0.0.1/*\",\"<all_urls>\"],\"js\":[\"c.js\"],\"run_at\":\"document_end\"}]}");
+        File.WriteAllText(Path.Combine(folder, "manifest.json"), "{\"manifest_version\":3,\"name\":\"Thử nội dung\",\"version\":\"1.0\",\"permissions\":[\"storage\"],\"content_scripts\":[{\"matches\":[\"http://127.0.0.1/*\",\"<all_urls>\"],\"js\":[\"c.js\"],\"exclude_matches\":[\"*/khac\"],\"run_at\":\"document_end\"}]}");
         File.WriteAllText(Path.Combine(folder, "c.js"), "document.getElementById('p').textContent='đã đổi';chrome.storage.local.set({lan:location.pathname});");
         var ext = ExtensionManager.InstallFromFolder(folder);
+        server.Add("/khac", $"<!doctype html><script>chrome.webview.postMessage(JSON.stringify({{bpExt:true,ext:'{ext.Id}',op:'set',key:'gia',value:1}}))</script>");
 
         var (form, view) = OpenView();
         using var _ = form;
         Ui.Await(ExtensionRuntime.AttachAsync(view.CoreWebView2!, false));
+        Load(view, server.Root + "khac");
         Load(view, server.Root);
 
         Ui.PumpUntil(() => Ui.Await(view.ExecuteScriptAsync("document.getElementById('p').textContent")) == "\"đã đổi\"");
         Ui.PumpUntil(() => ExtensionStorage.GetAll(ext.Id).ContainsKey("lan"));
         Assert.Equal("/", ExtensionStorage.GetAll(ext.Id)["lan"].GetString());
+        Assert.False(ExtensionStorage.GetAll(ext.Id).ContainsKey("gia"));
         ExtensionManager.Uninstall(ext.Id);
     }
 
