@@ -86,6 +86,9 @@ public static class BackupManager
         BookmarkManager.ReloadFromDisk();
         HistoryManager.ReloadFromDisk();
         PasswordManager.ReloadFromDisk();
+        SiteSettingsManager.ReloadFromDisk();
+        SitePermissionsManager.ReloadFromDisk();
+        ReadingListManager.ReloadFromDisk();
     }
 
     /// <summary>

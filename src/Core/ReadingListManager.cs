@@ -17,6 +17,8 @@ public static class ReadingListManager
 
     public static IReadOnlyList<ReadingListEntry> Entries => _entries.ToList();
 
+    public static void ReloadFromDisk() { _entries = Load(); Changed?.Invoke(); }
+
     /// <summary>
     /// Adding an address already in the list moves it to the top as unread, keeping its note.
     /// </summary>

@@ -14,6 +14,11 @@ public static class SitePermissionsManager
     private static List<SitePermissionEntry> _entries = Load();
     private static readonly JsonSerializerOptions JsonOptions = new() { WriteIndented = true };
 
+    public static void ReloadFromDisk()
+    {
+        lock (Lock) _entries = Load();
+    }
+
     public static IReadOnlyList<SitePermissionEntry> Entries
     {
         get

@@ -13,6 +13,11 @@ public static class SiteSettingsManager
     private static List<SiteSetting> _entries = Load();
     private static readonly JsonSerializerOptions JsonOptions = new() { WriteIndented = true };
 
+    public static void ReloadFromDisk()
+    {
+        lock (Lock) _entries = Load();
+    }
+
     public static SiteSetting GetOrDefault(string host)
     {
         lock (Lock)

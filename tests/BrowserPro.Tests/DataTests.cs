@@ -36,6 +36,24 @@ public class DataTests
     }
 
     [Fact]
+    public void AFullBackupRestoresTheReadingListAndSitePermissionsAndSettings()
+    {
+        ReadingListManager.Add("https://backup.example/doc", "Sao lưu");
+        SitePermissionsManager.Remember("backup.example", "Camera", true);
+        SiteSettingsManager.SetJavaScriptEnabled("backup.example", false);
+        string zip = Path.Combine(TestEnvironment.Root, "full-backup.zip");
+        BackupManager.CreateFullBackup(zip);
+        ReadingListManager.Remove("https://backup.example/doc");
+        SitePermissionsManager.Forget("backup.example");
+        SiteSettingsManager.ResetSite("backup.example");
+
+        BackupManager.RestoreFullBackup(zip);
+        Assert.Contains(ReadingListManager.Entries, e => e.Url == "https://backup.example/doc");
+        Assert.True(SitePermissionsManager.GetDecision("backup.example", "Camera"));
+        Assert.False(SiteSettingsManager.GetOrDefault("backup.example").JavaScriptEnabled);
+    }
+
+    [Fact]
     public void SiteNotesAreKeptOnePerHost()
     {
         var note = SiteNotesManager.GetForUrl("https://notes.example/page");
