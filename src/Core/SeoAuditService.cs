@@ -86,7 +86,7 @@ return {url:location.href,title,desc,canonical,robots,viewport,lang,charset,h,im
             string comp=r.Content.Headers.ContentEncoding.FirstOrDefault()??"Không thấy";return (sec.Count==0?"Không thấy security header phổ biến":string.Join(", ",sec),comp);
         }catch(Exception ex){return ("Không kiểm tra: "+ex.GetType().Name,"Không kiểm tra");}
     }
-    static HttpClient CreateHttp(){var h=new HttpClient(new HttpClientHandler{AllowAutoRedirect=true,AutomaticDecompression=DecompressionMethods.GZip|DecompressionMethods.Deflate});h.Timeout=TimeSpan.FromSeconds(5);h.DefaultRequestHeaders.UserAgent.ParseAdd("MTBrowser-SEO-Audit/2.0");return h;}
+    static HttpClient CreateHttp(){var h=new HttpClient(new HttpClientHandler{AllowAutoRedirect=true});h.Timeout=TimeSpan.FromSeconds(5);h.DefaultRequestHeaders.UserAgent.ParseAdd("MTBrowser-SEO-Audit/2.0");h.DefaultRequestHeaders.AcceptEncoding.ParseAdd("gzip, deflate, br");return h;}
     static string Normalize(string s){if(!Uri.TryCreate(s,UriKind.Absolute,out var u))return s.TrimEnd('/');return u.GetLeftPart(UriPartial.Path).TrimEnd('/');}
     static string S(JsonElement e,string n)=>e.TryGetProperty(n,out var p)&&p.ValueKind==JsonValueKind.String?p.GetString()??"":"";
     static int I(JsonElement e,string n)=>e.TryGetProperty(n,out var p)&&p.TryGetInt32(out int v)?v:0;

@@ -41,6 +41,8 @@ internal sealed class PageServer : IDisposable
     private readonly HttpListener _listener = new();
     private readonly Dictionary<string, (string Type, byte[] Body)> _pages = new();
     public string Root { get; }
+    /// <summary>Answers a request that accepts gzip with a gzip-encoded body.</summary>
+    public bool Gzip { get; set; }
 
     public PageServer()
     {
@@ -72,7 +74,15 @@ internal sealed class PageServer : IDisposable
             if (found)
             {
                 context.Response.ContentType = page.Type;
-                context.Response.OutputStream.Write(page.Body, 0, page.Body.Length);
+                byte[] body = page.Body;
+                if (Gzip && (context.Request.Headers["Accept-Encoding"] ?? "").Contains("gzip"))
+                {
+                    using var packed = new MemoryStream();
+                    using (var zip = new System.IO.Compression.GZipStream(packed, System.IO.Compression.CompressionLevel.Fastest)) zip.Write(body, 0, body.Length);
+                    body = packed.ToArray();
+                    context.Response.AddHeader("Content-Encoding", "gzip");
+                }
+                context.Response.OutputStream.Write(body, 0, body.Length);
             }
             context.Response.Close();
         }

@@ -33,7 +33,7 @@ public class WebViewTests
     [Fact]
     public void PageOnLoopbackLoadsRaisesEventsAndAnswersTheSeoAudit()
     {
-        using var server = new PageServer().Add("/", "<!doctype html><html lang=vi><head><title>Trang SEO</title><meta name=viewport content='width=device-width'></head><body><h1>Tiêu đề</h1><img src='x.png'><a href='/b'>b</a></body></html>");
+        using var server = new PageServer { Gzip = true }.Add("/", "<!doctype html><html lang=vi><head><title>Trang SEO</title><meta name=viewport content='width=device-width'></head><body><h1>Tiêu đề</h1><img src='x.png'><a href='/b'>b</a></body></html>");
         var (form, view) = OpenView();
         using var _ = form;
         var events = new List<string>();
@@ -54,6 +54,7 @@ public class WebViewTests
         Assert.Equal(1, audit.Metrics.Images);
         Assert.Equal(1, audit.Metrics.MissingAlt);
         Assert.InRange(audit.Score, 1, 99);
+        Assert.Equal("gzip", audit.Metrics.Compression);
         form.Close();
     }
 
