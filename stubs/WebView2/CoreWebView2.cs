@@ -171,7 +171,7 @@ let title;new MutationObserver(()=>{if(document.readyState!=='loading'&&document
     {
         try
         {
-            var r = await SendAsync("Runtime.evaluate", new { expression = javaScript, returnByValue = true, awaitPromise = true }).ConfigureAwait(false);
+            var r = await SendAsync("Runtime.evaluate", new { expression = javaScript, returnByValue = true }).ConfigureAwait(false);
             if (r.TryGetProperty("exceptionDetails", out _)) return "null";
             var result = r.GetProperty("result");
             return result.TryGetProperty("value", out var value) ? JsonSerializer.Serialize(value, ScriptResultJson) : "null";
