@@ -78,6 +78,7 @@ public class WebsiteDirectoryForm : Form
         foreach (var g in WebsiteDirectoryRepository.GetGroups(false))
         {
             var gn = new TreeNode("▣  " + g.Name) { Tag = new NodeTag("group", g.Id, g.Name) };
+            treeCategories.Nodes.Add(gn);
             foreach (var s in WebsiteDirectoryRepository.GetSubGroups(g.Id, false))
             {
                 var sn = new TreeNode("   ▸ " + s.Name) { Tag = new NodeTag("sub", s.Id, s.Name, g.Id) };
@@ -85,7 +86,6 @@ public class WebsiteDirectoryForm : Form
                 if (oldSub == s.Id)
                     treeCategories.SelectedNode = sn;
             }
-            treeCategories.Nodes.Add(gn);
             gn.Expand();
         }
 
