@@ -213,20 +213,14 @@ public static class BookmarkManager
 
     private static void SaveInternal()
     {
-        try
+        // Write errors reach the caller, so a change that is not on disk raises no
+        // BookmarksChanged.
+        if (_loadFailed && File.Exists(AppPaths.BookmarksFile))
         {
-            // Write errors are swallowed, so the in-memory list can drift from the file without
-            // notice.
-            if (_loadFailed && File.Exists(AppPaths.BookmarksFile))
-            {
-                File.Copy(AppPaths.BookmarksFile, AppPaths.BookmarksFile + ".corrupt", true);
-            }
-            _loadFailed = false;
-            string json = JsonSerializer.Serialize(_entries, JsonOptions);
-            File.WriteAllText(AppPaths.BookmarksFile, json);
+            File.Copy(AppPaths.BookmarksFile, AppPaths.BookmarksFile + ".corrupt", true);
         }
-        catch
-        {
-        }
+        _loadFailed = false;
+        string json = JsonSerializer.Serialize(_entries, JsonOptions);
+        File.WriteAllText(AppPaths.BookmarksFile, json);
     }
 }

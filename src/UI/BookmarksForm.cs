@@ -106,15 +106,20 @@ public class BookmarksForm : Form
         if (string.IsNullOrWhiteSpace(url)) return;
         var folder = InputDialog.Show(this, "Sửa bookmark", "Thư mục (để trống nếu không có):", b.Folder ?? "");
         if (folder == null) return;
-        if (!BookmarkManager.Update(b.Url, url.Trim(), title.Trim(), string.IsNullOrWhiteSpace(folder) ? null : folder.Trim()))
-            MessageBox.Show(this, "Không sửa được bookmark (địa chỉ mới đã có?).", "Bookmark", MessageBoxButtons.OK, MessageBoxIcon.Information);
+        try
+        {
+            if (!BookmarkManager.Update(b.Url, url.Trim(), title.Trim(), string.IsNullOrWhiteSpace(folder) ? null : folder.Trim()))
+                MessageBox.Show(this, "Không sửa được bookmark (địa chỉ mới đã có?).", "Bookmark", MessageBoxButtons.OK, MessageBoxIcon.Information);
+        }
+        catch (Exception ex) { MessageBox.Show(this, ex.Message, "Bookmark", MessageBoxButtons.OK, MessageBoxIcon.Error); }
     }
 
     private void DeleteSelected()
     {
         if (Selected is not { } b) return;
-        if (MessageBox.Show(this, $"Xóa bookmark \"{b.Title}\"?", "Bookmark", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
-            BookmarkManager.Remove(b.Url);
+        if (MessageBox.Show(this, $"Xóa bookmark \"{b.Title}\"?", "Bookmark", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) return;
+        try { BookmarkManager.Remove(b.Url); }
+        catch (Exception ex) { MessageBox.Show(this, ex.Message, "Bookmark", MessageBoxButtons.OK, MessageBoxIcon.Error); }
     }
 
     private void ImportHtml() => Import("Bookmark HTML|*.html;*.htm|Tất cả file|*.*", BookmarkImportExport.ImportFromFile);

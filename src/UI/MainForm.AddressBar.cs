@@ -548,7 +548,8 @@ public partial class MainForm : Form
         // DocumentTitle falls back to the URL only when the core is null. An empty title is kept
         // as it is.
         var title = tab!.WebView.CoreWebView2?.DocumentTitle ?? url;
-        BookmarkManager.Toggle(url, title);
+        try { BookmarkManager.Toggle(url, title); }
+        catch (Exception ex) { MessageBox.Show(this, "Lỗi: " + ex.Message, "BrowserPro"); }
         UpdateStarButtonState();
     }
 
@@ -612,7 +613,8 @@ public partial class MainForm : Form
                     // bookmark index only because the bar holds exactly one button per entry, in
                     // Entries order.
                     var targetIndex = bookmarksBar.Controls.IndexOf(btn);
-                    if (targetIndex >= 0) BookmarkManager.Reorder(url, targetIndex);
+                    try { if (targetIndex >= 0) BookmarkManager.Reorder(url, targetIndex); }
+                    catch (Exception ex) { MessageBox.Show(this, "Lỗi: " + ex.Message, "BrowserPro"); }
                 };
                 bookmarksBar.Controls.Add(btn);
             }

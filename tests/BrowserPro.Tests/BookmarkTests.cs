@@ -29,4 +29,17 @@ public class BookmarkTests
         Assert.Equal("[ hỏng", File.ReadAllText(AppPaths.BookmarksFile + ".corrupt"));
         Assert.Single(BookmarkManager.Entries, e => e.Url == "https://example.com/new");
     }
+
+    [Fact]
+    public void ABookmarkThatCannotBeWrittenFailsWithoutAChangeEvent()
+    {
+        File.Delete(AppPaths.BookmarksFile);
+        Directory.CreateDirectory(AppPaths.BookmarksFile);
+        int raised = 0;
+        void Count() => raised++;
+        BookmarkManager.BookmarksChanged += Count;
+        try { Assert.ThrowsAny<Exception>(() => BookmarkManager.Add("https://example.com/lost", "Mất")); }
+        finally { BookmarkManager.BookmarksChanged -= Count; Directory.Delete(AppPaths.BookmarksFile); }
+        Assert.Equal(0, raised);
+    }
 }
