@@ -17,7 +17,7 @@ public partial class MainForm
     {
         var url = tab.IsDiscarded ? tab.DiscardedUrl : tab.WebView.Source?.ToString();
         if (string.IsNullOrEmpty(url)) return;
-        // The setting asks for the foreground, so its negation is passed as background.
+        // The setting asks for the background, so its negation is passed as selectTab.
         var newTab = await CreateTabAsync(url, tab.IsIncognito, selectTab: !SettingsManager.Current.DuplicateTabInBackground);
         if (SettingsManager.Current.DuplicateTabInheritGroup) newTab.GroupId = tab.GroupId;
         if (SettingsManager.Current.DuplicateTabInheritMute)
